@@ -1,0 +1,35 @@
+using Xamarin.Forms;
+
+namespace PrinoVia.Core.CustomRenderers
+{
+	public class NumericEntry : Entry
+	{
+        public NumericEntry()
+        {
+            this.TextChanged += NumericEntry_TextChanged;
+        }
+
+        private bool IsNumDigit(char input)
+        {
+            char[] numDigits = { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0' };
+            for (int i = 0; i < numDigits.Length; i++)
+            {
+                if (input == numDigits[i])
+                    return true;
+            }
+            return false;
+        }
+
+        private void NumericEntry_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.NewTextValue))
+                return;
+            if (!IsNumDigit(e.NewTextValue[e.NewTextValue.Length - 1]))
+            {
+                Text = e.OldTextValue;
+                return;
+            }
+        }
+    
+	}
+}

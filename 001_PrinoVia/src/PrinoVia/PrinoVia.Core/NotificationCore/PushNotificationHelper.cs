@@ -1,0 +1,63 @@
+using PrinoVia.Core.ObjectModel;
+using PCLStorage;
+using Plugin.PushNotification;
+
+namespace PrinoVia.Core.NotificationCore
+{
+    public class PushNotificationHelper
+    {
+        public static int registerRetry = 0;
+        public async static void Register()
+        {
+            if (string.IsNullOrEmpty(CrossPushNotification.Current.Token))
+                await CrossPushNotification.Current.RegisterForPushNotifications();
+
+            string token = "";
+            if (!string.IsNullOrEmpty(token = CrossPushNotification.Current.Token))
+            {
+                NotificationTokenClass tokenClass = (NotificationTokenClass)await StorageCore.GenericGetObject("savedToken.json", FileSystem.Current.LocalStorage, typeof(NotificationTokenClass));
+                if (tokenClass != null)
+                {
+                    if (tokenClass.token != token || tokenClass.usuarioId != App.thisUser.id)
+                    {
+                        tokenClass.token = token;
+                        tokenClass.usuarioId = App.thisUser.id;
+                        if ((await App.apiHelper.RegisterDevice(tokenClass)).IsSuccess)
+                        {
+                            await StorageCore.GenericSaveObject(tokenClass, "savedToken.json", FileSystem.Current.LocalStorage, typeof(NotificationTokenClass));
+                        }
+                        else if (registerRetry < 5)
+                        {
+                            registerRetry++;
+                            Register();
+                        }
+                    }
+                }
+                else
+                {
+                    NotificationTokenClass customerToken = new NotificationTokenClass();
+                    customerToken.token = token;
+                    customerToken.usuarioId = App.thisUser.id;
+
+                    if ((await App.apiHelper.RegisterDevice(customerToken)).IsSuccess)
+                    {
+                        await StorageCore.GenericSaveObject(customerToken, "savedToken.json", FileSystem.Current.LocalStorage, typeof(NotificationTokenClass));
+                    }
+                    else
+                    {
+                        if (registerRetry < 5)
+                        {
+                            registerRetry++;
+                            Register();
+                        }
+                    }
+                }
+            }
+            else if (registerRetry < 5)
+            {
+                registerRetry++;
+                Register();
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using PrinoVia.Core.CustomRenderers;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using AView = Android.Views.View;
+using AButton = Android.Widget.Button;
+
+namespace PrinoVia.Droid.Core.droidCustomRenders
+{
+    public class CheckBoxRenderer : ViewRenderer<CheckBox, Android.Widget.CheckBox>
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<CheckBox> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null)
+            {
+                var radioButton = new Android.Widget.CheckBox(Context);
+                SetNativeControl(radioButton);
+            }
+
+            Control.CheckedChange += (sender, args) =>
+            {
+                e.NewElement.OnChecked(args.IsChecked);
+            };
+        }
+    }
+}
