@@ -15,7 +15,7 @@ namespace PrinoVia.Core
 {
     public partial class ApiHelper
     {
-        public async Task<QueryResponse<List<AvanceExtClass>>> getAvanceByMateria(string rut, string materia)
+        public async Task<QueryResponse<List<AvanceExtClass>>> GetAvanceByMateria(string rut, string materia)
         {
             try
             {
@@ -79,7 +79,7 @@ namespace PrinoVia.Core
                 return new QueryResponse<List<AvanceExtClass>>(false, exGlobal.HResult, string.Format("{0}: {1}", "getAvanceByMateria", exGlobal.Message));
             }
         }
-        public async Task<QueryResponse<AvanceResumeClass>> getAvanceResume(string rut)
+        public async Task<QueryResponse<AvanceResumeClass>> GetAvanceResume(string rut)
         {
             try
             {
@@ -136,7 +136,7 @@ namespace PrinoVia.Core
                 return new QueryResponse<AvanceResumeClass>(false, exGlobal.HResult, string.Format("{0}: {1}", "getAvanceResume", exGlobal.Message));
             }
         }
-        public async Task<QueryResponse<List<AvanceClass>>> getAvance(string rut)
+        public async Task<QueryResponse<List<AvanceClass>>> GetAvance(string rut)
         {
             try
             {
@@ -193,7 +193,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async Task<QueryResponse<AsistenciaClass>> getGlobalAssist(string rut)
+        public async Task<QueryResponse<AsistenciaClass>> GetGlobalAssist(string rut)
         {
             try
             {
@@ -241,67 +241,6 @@ namespace PrinoVia.Core
             catch (Exception exGlobal)
             {
                 return new QueryResponse<AsistenciaClass>(false, exGlobal.HResult, string.Format("{0}: {1}", "getGlobalAssist", exGlobal.Message));
-            }
-        }
-
-        public async Task<QueryResponse<List<AsistenciaExpClass>>> getExpAssist(string rut)
-        {
-            try
-            {
-                var listaItem = new List<AsistenciaExpClass>();
-                // Armado de mensaje
-                var Params = new List<Tuple<string, string>>();
-                Params.Add(new Tuple<string, string>("rut", rut));
-                Params.Add(new Tuple<string, string>("resumen", "1"));
-
-                var cont = new StringContent(XmlResponseSer(Params, "App_ws_Asistencia", 1).ToString(), Encoding.UTF8, "text/xml");
-
-                HttpResponseMessage respuesta = await new HttpClient().PostAsync(apiHost, cont);
-
-                if (respuesta.IsSuccessStatusCode)
-                {
-                    try
-                    {
-                        var ns = XNamespace.Get("http://tempuri.org/");
-                        var soapns = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
-
-                        var resultSt = await respuesta.Content.ReadAsStringAsync();
-                        var xelement = XDocument.Parse(resultSt.Replace("&lt;", "<").Replace("&gt;", ">")).Root.Element(soapns + "Body").Element(ns + "ProcesosResponse").Element(ns + "ProcesosResult").Element(ns + "NewDataSet").Elements(ns + "Table1");
-
-                        if (xelement.Count() == 0)
-                        {
-                            return new QueryResponse<List<AsistenciaExpClass>>(false, -2, "Sin datos para cargar.");
-                        }
-                        foreach (XElement xElement in xelement)
-                        {
-                            AsistenciaExpClass item = new AsistenciaExpClass()
-                            {
-                                rut = xElement.Element(ns + "rut").Value,
-                                areaId = (AreaById(xElement.Element(ns + "cod_asignatura").Value)),
-                                areaName = xElement.Element(ns + "nombre_area").Value,
-                                name = xElement.Element(ns + "profesor_nombre").Value + " " + xElement.Element(ns + "profesor_apellido").Value,
-                                present = xElement.Element(ns + "asistencia").Value.CompareTo("true") == 0,
-                                registedDate = DateTime.Parse(xElement.Element(ns + "asi_fecha").Value, new CultureInfo("es-CL")),
-                            };
-                            listaItem.Add(item);
-                        }
-
-                        // Ordenar lista por fecha
-                        listaItem.Sort((a, b) => DateTime.Compare(b.registedDate, a.registedDate));
-
-                        return new QueryResponse<List<AsistenciaExpClass>>(true, 0, "OK", listaItem);
-                    }
-                    catch (Exception ex)
-                    {
-                        return new QueryResponse<List<AsistenciaExpClass>>(false, ex.HResult, string.Format("{0}: {1}", "getExpAssist", ex.Message));
-                    }
-                }
-
-                return new QueryResponse<List<AsistenciaExpClass>>(false, -1, "No se ha podido conectar con el Servidor.");
-            }
-            catch (Exception exGlobal)
-            {
-                return new QueryResponse<List<AsistenciaExpClass>>(false, exGlobal.HResult, string.Format("{0}: {1}", "getExpAssist", exGlobal.Message));
             }
         }
     }

@@ -52,6 +52,51 @@ namespace PrinoVia.Core
             public string RespMsg { get; set; } = "";
         }
 
+        public class QueryResponse<T>
+        {
+            public QueryResponse(bool success, int code, string msg, T obj = default(T), bool show = false)
+            {
+                IsSuccess = success;
+                RespCode = code;
+                RespMsg = msg;
+                Object = obj;
+                ShowError = show;
+            }
+
+            public bool IsSuccess { get; set; }
+            public int RespCode { get; set; } = -1;
+            public string RespMsg { get; set; } = "";
+            public T Object { get; set; }
+            public bool ShowError { get; set; }
+        }
+
+        public class QueryResponse<T1, T2>
+        {
+            public QueryResponse(bool success, int code, string msg, T1 obj1 = default(T1), T2 obj2 = default(T2), bool show = false)
+            {
+                IsSuccess = success;
+                RespCode = code;
+                RespMsg = msg;
+                Object1 = obj1;
+                Object2 = obj2;
+                ShowError = show;
+            }
+
+            public bool IsSuccess { get; set; }
+            public int RespCode { get; set; } = -1;
+            public string RespMsg { get; set; } = "";
+            public T1 Object1 { get; set; }
+            public T2 Object2 { get; set; }
+            public bool ShowError { get; set; }
+        }
+
+        readonly string apiHost = App.RaldarexWsIp + "proceso.asmx?WSDL";
+        readonly string apiExtendedHost = App.CalrazoWsIp + "wsService.asmx";
+        readonly string apiSeguro = App.SecWsIp + "service.asmx";
+        readonly bool IsDebug;
+
+        string funcName([System.Runtime.CompilerServices.CallerMemberName] string name = "") => name;
+
         public async Task<QueryResponse<Usuario>> Login(string rut, string dv, string pwd)
         {
             Usuario usuario = new Usuario();
@@ -228,6 +273,78 @@ namespace PrinoVia.Core
             }
 
 
+        }
+
+        //XmlResponse for services
+        XDocument XmlResponseSer(List<Tuple<string, string>> args, string routine, int dBase)
+        {
+            //Namespaces definition
+            System.Xml.Linq.XNamespace tempuri = System.Xml.Linq.XNamespace.Get("http://tempuri.org/");
+            System.Xml.Linq.XNamespace xsi = System.Xml.Linq.XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
+            System.Xml.Linq.XNamespace xsd = System.Xml.Linq.XNamespace.Get("http://www.w3.org/2001/XMLSchema");
+            System.Xml.Linq.XNamespace soapenc = System.Xml.Linq.XNamespace.Get("http://schemas.xmlsoap.org/soap/encoding/");
+            System.Xml.Linq.XNamespace soapenv = System.Xml.Linq.XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+
+            //Document creator and request template.
+            XDocument query = new XDocument();
+            XElement envelope =
+                new XElement(soapenv + "Envelope",
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "i", xsi.NamespaceName),
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "d", xsd.NamespaceName),
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "c", soapenc.NamespaceName),
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "v", soapenv.NamespaceName)
+                );
+
+            XElement headers = new XElement(soapenv + "Header");
+            envelope.Add(headers);
+
+            XElement soapbody = new XElement(soapenv + "Body");
+            XElement procesos = new XElement(tempuri + "Procesos",
+                                             new XAttribute("xmlns", tempuri.NamespaceName));
+
+            procesos.Add(new XElement(tempuri + "rutina", "[" + routine + "]"));
+            procesos.Add(new XElement(tempuri + "strbase", dBase));
+            procesos.Add(new XElement(tempuri + "nparam", args.Count));
+            for(int i = 0; i < args.Count; i++)
+            {
+                procesos.Add(new XElement(tempuri + ("prm" + (i+1)), "@" + args[i].Item1));
+                procesos.Add(new XElement(tempuri + ("val" + (i+1)), args[i].Item2));
+            }
+            soapbody.Add(procesos);
+            envelope.Add(soapbody);
+            query.Add(envelope);
+            return query;
+        }
+
+        //XmlResponse for extended service
+        XDocument XmlResponseSerExtended(List<Tuple<string, string>> args, string method)
+        {
+            //Namespaces definition
+            System.Xml.Linq.XNamespace tempuri = System.Xml.Linq.XNamespace.Get("http://tempuri.org/");
+            System.Xml.Linq.XNamespace xsi = System.Xml.Linq.XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
+            System.Xml.Linq.XNamespace xsd = System.Xml.Linq.XNamespace.Get("http://www.w3.org/2001/XMLSchema");
+            System.Xml.Linq.XNamespace soap = System.Xml.Linq.XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+
+            //Document creator and request template.
+            XDocument query = new XDocument();
+            XElement envelope =
+                new XElement(soap + "Envelope",
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "xsi", xsi.NamespaceName),
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "xsd", xsd.NamespaceName),
+                             new XAttribute(System.Xml.Linq.XNamespace.Xmlns + "soap", soap.NamespaceName)
+                );
+
+            XElement soapbody = new XElement(soap + "Body");
+            XElement procesos = new XElement(tempuri + method,
+                                             new XAttribute("xmlns", tempuri.NamespaceName));
+            for (int i = 0; i < args.Count; i++)
+            {
+                procesos.Add(new XElement(tempuri + args[i].Item1, args[i].Item2));
+            }
+            soapbody.Add(procesos);
+            envelope.Add(soapbody);
+            query.Add(envelope);
+            return query;
         }
 
     }

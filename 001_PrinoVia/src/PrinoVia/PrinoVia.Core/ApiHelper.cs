@@ -11,7 +11,7 @@ namespace PrinoVia.Core
 {
     public partial class ApiHelper
     {
-		public async Task<QueryResponse<List<AsistenciaExpClass>>> getTotalAssist (string rut)
+		public async Task<QueryResponse<List<AsistenciaExpClass>>> GetTotalAssist (string rut)
 		{
 			try {
                 var horarioResult = new List<AsistenciaExpClass> ();
@@ -75,7 +75,7 @@ namespace PrinoVia.Core
 			}
 		}
 
-        public async Task<QueryResponse<List<HorarioClass>>> getHorario(string rut)
+        public async Task<QueryResponse<List<HorarioClass>>> GetHorario(string rut)
         {
             try
             {
@@ -146,7 +146,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async Task<QueryResponse<List<pagareResumeClass>>> getPagareResume(string rut)
+        public async Task<QueryResponse<List<pagareResumeClass>>> GetPagareResume(string rut)
         {
             try
             {
@@ -211,7 +211,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async Task<QueryResponse<List<pagareInfoClass>>> getPagareInfo(string rut, int pagareId)
+        public async Task<QueryResponse<List<pagareInfoClass>>> GetPagareInfo(string rut, int pagareId)
         {
             try
             {
@@ -307,13 +307,13 @@ namespace PrinoVia.Core
                 var simuladoProgramResult = new QueryResponse<List<SimProgramadas>>(false, -2, "No hay realizado la carga.", null);
                 var simuladoInscritoResult = new QueryResponse<List<SimInscrito>>(false, -2, "No hay realizado la carga.", null);
 
-                salasResult = await getSalasSim(rut);
-                simuladoProgramResult = await getSimProgramadas(rut);
-                simuladoInscritoResult = await getSimInscrito(rut);
+                salasResult = await GetSalasSimProgramadas(rut);
+                simuladoProgramResult = await GetSimProgramadas(rut);
+                simuladoInscritoResult = await GetSimInscritos(rut);
 
-                if(salasResult.Success && simuladoProgramResult.Success && simuladoInscritoResult.Success){
+                if(salasResult.IsSuccess && simuladoProgramResult.IsSuccess && simuladoInscritoResult.IsSuccess){
                     return new QueryResponse<List<SalasSimProgramadas>,List<SimProgramadas>,List<SimInscrito>>
-                    (true, 0, "OK", salasResult.Data, simuladoProgramResult.Data, simuladoInscritoResult.Data);
+                    (true, 0, "OK", salasResult.Object, simuladoProgramResult.Object, simuladoInscritoResult.Object);
                 }else{
                     return new QueryResponse<List<SalasSimProgramadas>,List<SimProgramadas>,List<SimInscrito>>
                     (false, -2, "No se ha podido obtener los datos de Simulaciones.", null, null, null);

@@ -12,7 +12,6 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
-using PrinoVia.Pages;
 using static PrinoVia.Core.ApiHelper;
 
 namespace PrinoVia.Core

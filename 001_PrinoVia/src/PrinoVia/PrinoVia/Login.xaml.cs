@@ -2,7 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PrinoVia.Core;
-using PrinoVia.Core.ApiHelper;
+using static PrinoVia.Core.ApiHelper;
 using PrinoVia.Core.CustomRenderers;
 using PCLStorage;
 using PrinoVia.Core.NotificationCore;

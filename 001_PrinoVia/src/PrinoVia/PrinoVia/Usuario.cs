@@ -1,4 +1,3 @@
-using PrinoVia.Pages;
 using Xamarin.Forms;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Plugin.PushNotification;
 using PrinoVia.Core.CustomRenderers;
 
-using PrinoVia.Models;
 using PrinoVia.Views.Primary;
 
 namespace PrinoVia.Core

@@ -14,7 +14,7 @@ namespace PrinoVia.Core
 {
 	public partial class ApiHelper
 	{
-		public async Task<QueryResponse> registerDevice(NotificationTokenClass newToken)
+		public async Task<QueryResponse> RegisterDevice(NotificationTokenClass newToken)
 		{
 			try
 			{
@@ -77,7 +77,7 @@ namespace PrinoVia.Core
 			}
 		}
 
-		public async Task<QueryResponse> registerNotification(sendNotificationClass newNotification)
+		public async Task<QueryResponse> RegisterNotification(sendNotificationClass newNotification)
 		{
 			try
 			{
@@ -203,7 +203,7 @@ namespace PrinoVia.Core
 			}
 		}
 
-		public async Task<QueryResponse<PublicidadClass>> getPublicidad()
+		public async Task<QueryResponse<PublicidadClass>> GetPublicidad()
 		{
 			try
 			{
@@ -274,7 +274,7 @@ namespace PrinoVia.Core
 			}
 		}
 
-        public async Task<QueryResponse<string>> getMatDoc(int matId)
+        public async Task<QueryResponse<string>> GetMaterialUrl(int matId)
 		{
 			try
 			{

@@ -13,7 +13,7 @@ namespace PrinoVia.Core
 {
     public partial class ApiHelper
     {
-        public async Task<QueryResponse<List<SalasSimProgramadas>, List<SimProgramadas>, List<SimInscrito>>> getSimulacrosProgramados(string rut) {
+        public async Task<QueryResponse<List<SalasSimProgramadas>, List<SimProgramadas>, List<SimInscrito>>> GetSimPackage(string rut) {
             var resSS = await GetSalasSimProgramadas(rut);
             var SS = new List<SalasSimProgramadas> { };
             if (resSS.IsSuccess && resSS.Object != null) {

@@ -1,4 +1,3 @@
-using PrinoVia.Core.ObjectModel;
 using PCLStorage;
 using Plugin.PushNotification;
 

@@ -12,7 +12,7 @@ namespace PrinoVia.Core
 {
     public partial class ApiHelper
     {
-        public async System.Threading.Tasks.Task<QueryResponse<List<PreguntaEjercicioClass>>> getPreguntaList(String Materia)
+        public async System.Threading.Tasks.Task<QueryResponse<List<PreguntaEjercicioClass>>> GetPreguntaList(String Materia)
         {
             try
             {
@@ -102,7 +102,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async System.Threading.Tasks.Task<QueryResponse<List<MaterialClass>>> getMaterialList(String Materia)
+        public async System.Threading.Tasks.Task<QueryResponse<List<MaterialClass>>> GetMaterialList(String Materia)
         {
             try
             {
@@ -188,7 +188,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async System.Threading.Tasks.Task<QueryResponse<List<NotiGrupos>>> getNotiGroupList(int userId)
+        public async System.Threading.Tasks.Task<QueryResponse<List<NotiGrupos>>> GetNotiGroupList(int userId)
         {
             try
             {
@@ -367,78 +367,6 @@ namespace PrinoVia.Core
             catch (Exception ex)
             {
                 return new QueryResponse<List<NotiClass>>(false, ex.HResult, String.Format("{0}: {1}", "getNotifications", ex.Message));
-            }
-        }
-
-        public async System.Threading.Tasks.Task<QueryResponse> insertDevice(NotificationTokenClass newToken)
-        {
-            try
-            {
-                var extendedPost = new List<Tuple<string, string>>()
-{
-                    new Tuple<string, string>("rut", newToken.userRut),
-                    new Tuple<string, string>("token", newToken.token),
-                    new Tuple<string, string>("os", newToken.os),
-                };
-
-                string method = "InsertarDispositivo";
-
-                var client = new HttpClient();
-
-                var content = new StringContent(XmlResponseSerExtended(extendedPost, method).ToString(), Encoding.UTF8, "text/xml");
-                content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
-
-                HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
-
-                if (res.IsSuccessStatusCode)
-                {
-                    try
-                    {
-                        XNamespace myNamespace = "http://tempuri.org/";
-                        XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
-                        XNamespace xsd = "http://www.w3.org/2001/XMLSchema";
-                        XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
-
-                        var xmlResponse = await res.Content.ReadAsStringAsync();
-
-                        XElement webServiceResult = XDocument.Parse(xmlResponse).Root
-                          .Element(soap + "Body")
-                          .Element(myNamespace + method + "Response")
-                          .Element(myNamespace + method + "Result");
-
-                        if (!String.IsNullOrEmpty(webServiceResult.Value) && webServiceResult.Value != "[]")
-                        {
-                            if (!Regex.Match(webServiceResult.Value, "errorCode", RegexOptions.IgnoreCase).Success)
-                            {
-                                return new QueryResponse<NotificationTokenClass>(true, 0, "OK", null, false);
-                            }
-                            else
-                            {
-                                JObject err = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(webServiceResult.Value));
-                                int errorCode = (int)err["errorCode"];
-                                string errorMsg = (string)err["errorMsg"];
-
-                                return new QueryResponse<NotificationTokenClass>(false, errorCode, errorMsg);
-                            }
-                        }
-                        else
-                        {
-                            return new QueryResponse<NotificationTokenClass>(false, -2, "Sin datos para cargar.");
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        return new QueryResponse<NotificationTokenClass>(false, ex.HResult, String.Format("{0}: {1}", "insertDevice", ex.Message));
-                    }
-                }
-                else
-                {
-                    return new QueryResponse<NotificationTokenClass>(false, -9, "Ha ocurrido un error desconocido.");
-                }
-            }
-            catch (Exception ex)
-            {
-                return new QueryResponse<NotificationTokenClass>(false, ex.HResult, String.Format("{0}: {1}", "insertDevice", ex.Message));
             }
         }
     }

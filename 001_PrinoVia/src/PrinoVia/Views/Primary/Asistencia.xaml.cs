@@ -1,5 +1,5 @@
 using PrinoVia.Core;
-using PrinoVia.Core.ApiHelper;
+using static PrinoVia.Core.ApiHelper;
 using PrinoVia.Core.CustomRenderers;
 using System;
 using System.Collections.Generic;

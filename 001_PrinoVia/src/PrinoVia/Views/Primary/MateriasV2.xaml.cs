@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using PrinoVia.Core;
-using PrinoVia.Core.ApiHelper;
+using static PrinoVia.Core.ApiHelper;
 using Xamarin.Forms;
 using PCLStorage;
 using CustomRenderers = PrinoVia.Core.CustomRenderers;

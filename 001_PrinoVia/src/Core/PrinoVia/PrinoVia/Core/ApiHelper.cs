@@ -11,7 +11,7 @@ namespace PrinoVia.Core
 {
     public partial class ApiHelper
     {
-        public async Task<QueryResponse> setSimInscripcion(string rut, int simId, int mode)
+        public async Task<QueryResponse> SetSimInscripcion(string rut, int simId, int mode)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace PrinoVia.Core
                     catch (Exception ex)
                     {
                         return new QueryResponse(false, ex.HResult, String.Format("{0}: {1}",
-                            nameof(setSimInscripcion), ex.Message));
+                            nameof(SetSimInscripcion), ex.Message));
                     }
 
                 }
@@ -68,12 +68,12 @@ namespace PrinoVia.Core
             catch (Exception ex)
             {
                 return new QueryResponse(false, ex.HResult, String.Format("{0}: {1}",
-                    nameof(setSimInscripcion), ex.Message));
+                    nameof(SetSimInscripcion), ex.Message));
 
             }
         }
 
-        public async Task<QueryResponse<List<RamoClass>>> getRamoByRut(string rut)
+        public async Task<QueryResponse<List<RamoClass>>> GetRamoByRut(string rut)
         {
             try
             {
@@ -126,7 +126,7 @@ namespace PrinoVia.Core
                     catch (Exception ex)
                     {
                         return new QueryResponse<List<RamoClass>>(false, ex.HResult, String.Format("{0}: {1}",
-                            nameof(getRamoByRut), ex.Message), null);
+                            nameof(GetRamoByRut), ex.Message), null);
                     }
 
                 }
@@ -138,7 +138,7 @@ namespace PrinoVia.Core
             catch (Exception ex)
             {
                 return new QueryResponse<List<RamoClass>>(false, ex.HResult, String.Format("{0}: {1}",
-                    nameof(getRamoByRut), ex.Message), null);
+                    nameof(GetRamoByRut), ex.Message), null);
 
             }
         }
@@ -283,97 +283,6 @@ namespace PrinoVia.Core
             {
                 return new QueryResponse<List<RaldarexCurso>>(false, ex.HResult, String.Format("{0}: {1}",
                     nameof(GetCursosByPrograma), ex.Message), null);
-
-            }
-        }
-
-        public async Task<QueryResponse<List<RaldarexMateria>>> GetCursoEnsayo(string rut, int programa, int area, int tipo)
-        {
-            try
-            {
-                List<RaldarexMateria> raldarexMateriaList = new List<RaldarexMateria>();
-
-                List<Tuple<String, String>> reqparm = new List<Tuple<String, String>>()
-                {
-                    new Tuple<string, string>("rut", rut),
-                    new Tuple<string, string>("programa", string.Format("{0}", programa)),
-                    new Tuple<string, string>("area", string.Format("{0}", area)),
-                    new Tuple<string, string>("tipo", string.Format("{0}", tipo))
-                };
-
-                StringContent xmlContent = new StringContent(XmlResponseSer(reqparm, "App_Ws_LeeEnsayosAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
-
-                using (var client = new HttpClient())
-                {
-                    var response = await client.PostAsync(apiHost, xmlContent);
-                    if (response.IsSuccessStatusCode)
-                    {
-                        try
-                        {
-
-                            XNamespace myns = XNamespace.Get("http://tempuri.org/");
-                            XNamespace envns = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
-                            string cleanedXmlResponse = await response.Content.ReadAsStringAsync();
-                            cleanedXmlResponse = cleanedXmlResponse.Replace("&lt;", "<").Replace("&gt;", ">");
-                            IEnumerable<XElement> queryResultRows = XDocument.Parse(cleanedXmlResponse).Root
-                                .Element(envns + "Body").Element(myns + "ProcesosResponse")
-                                .Element(myns + "ProcesosResult").Element(myns + "NewDataSet")
-                                .Elements(myns + "Table1");
-
-                            if (queryResultRows.Count() == 0)
-                            {
-                                return new QueryResponse<List<RaldarexMateria>>(false, -2, "Sin datos para cargar.", null);
-                            }
-                            else
-                            {
-                                foreach (var queryResultRow in queryResultRows)
-                                {
-
-                                    RaldarexMateria raldarexMateria = new RaldarexMateria()
-                                    {
-                                        alumnoRut = queryResultRow.Element(myns + "rut").Value,
-                                        bloqueDias = queryResultRow.Element(myns + "diabloque").Value,
-                                        Journey = queryResultRow.Element(myns + "jornada").Value,
-                                        webUrl = queryResultRow.Element(myns + "appdebugger").Value,
-                                        MeetingDate = queryResultRow.Element(myns + "fechaimpartir").Value,
-                                        Days = queryResultRow.Element(myns + "Días").Value,
-                                        TeacherName = queryResultRow.Element(myns + "nombre_profesor").Value,
-                                        Materia = queryResultRow.Element(myns + "nombre_area").Value,
-                                        ProgramaId = Convert.ToInt32(queryResultRow.Element(myns + "idprograma").Value),
-                                        TipoId = Convert.ToInt32(queryResultRow.Element(myns + "id_tipo").Value),
-                                        ProgramaNombre = queryResultRow.Element(myns + "nombre_programa").Value,
-                                        plazaId = Convert.ToInt32(queryResultRow.Element(myns + "id_plaza").Value),
-                                        plazaNombre = queryResultRow.Element(myns + "nombre_plaza").Value,
-
-                                        areaId = Convert.ToInt32(queryResultRow.Element(myns + "id_area").Value),
-                                    };
-
-                                    raldarexMateria.defaultColor = CommonFunctions.GetMateColorByName(raldarexMateria.Materia);
-                                    raldarexMateria.defaultBgColor = CommonFunctions.GetMateBGColorByName(raldarexMateria.Materia);
-
-                                    raldarexMateriaList.Add(raldarexMateria);
-                                }
-
-                                return new QueryResponse<List<RaldarexMateria>>(true, 0, "OK", raldarexMateriaList);
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            return new QueryResponse<List<RaldarexMateria>>(false, ex.HResult, String.Format("{0}: {1}",
-                                nameof(GetCursoEnsayo), ex.Message), null);
-                        }
-
-                    }
-                    else
-                    {
-                        return new QueryResponse<List<RaldarexMateria>>(false, -1, "No se ha podido conectar con el Servidor.", null);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                return new QueryResponse<List<RaldarexMateria>>(false, ex.HResult, String.Format("{0}: {1}",
-                    nameof(GetCursoEnsayo), ex.Message), null);
 
             }
         }

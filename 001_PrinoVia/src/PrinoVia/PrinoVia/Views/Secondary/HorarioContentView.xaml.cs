@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PrinoVia.Core;
-using PrinoVia.Core.ApiHelper;
+using static PrinoVia.Core.ApiHelper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -86,7 +86,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async Task<QueryResponse> registerNewUser(Usuario newUser)
+        public async Task<QueryResponse> RegisterNewUser(Usuario newUser)
         {
             try
             {
@@ -161,7 +161,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async Task<QueryResponse<int>> getUserId(string rut)
+        public async Task<QueryResponse<int>> GetUserId(string rut)
         {
             try
             {
@@ -231,7 +231,7 @@ namespace PrinoVia.Core
             }
         }
 
-        public async Task<QueryResponse> modifyUser(Usuario User)
+        public async Task<QueryResponse> ModifyUser(Usuario User)
         {
             try
             {

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using PrinoVia.Core;
-using PrinoVia.Core.ApiHelper;
+using static PrinoVia.Core.ApiHelper;
 using PrinoVia.Core.CustomRenderers;
 
 namespace PrinoVia.Views.Secondary

@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 
 using PrinoVia.Core;
-using PrinoVia.Core.ApiHelper;
+using static PrinoVia.Core.ApiHelper;
 
 namespace PrinoVia.Views.Secondary
 {
