@@ -15,7 +15,7 @@ namespace PrinoVia
         public static ObservableCollection<Grid> hambActionGrids = new ObservableCollection<Grid>();
         public bool needBackButton;
         List<ContentView> navigationStack = new List<ContentView>();
-        private int prevHambActionGridsLength;
+        private int prevHambActionGridsLength = hambActionGrids.Count;
 
         public RootFrame()
         {
