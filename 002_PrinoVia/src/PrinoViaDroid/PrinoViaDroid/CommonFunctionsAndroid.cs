@@ -10,6 +10,7 @@ using Android.Support.V4.App;
 using Android.Webkit;
 using PrinoVia.Core;
 using PCLStorage;
+[assembly: Xamarin.Forms.Dependency(typeof(PrinoVia.Droid.Core.droidCommonFunctions))]
 
 namespace PrinoVia.Droid.Core
 {

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 using AButton = Android.Widget.Button;
+[assembly: ExportRenderer(typeof(PrinoVia.Core.CustomRenderers.CheckBox), typeof(PrinoVia.Droid.Core.droidCustomRenders.CheckBoxRenderer))]
 
 namespace PrinoVia.Droid.Core.droidCustomRenders
 {

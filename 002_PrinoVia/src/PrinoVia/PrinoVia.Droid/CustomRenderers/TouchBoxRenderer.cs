@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 using AButton = Android.Widget.Button;
+[assembly: ExportRenderer(typeof(TouchBox), typeof(PrinoVia.Droid.Core.droidCustomRenders.TouchBoxRenderer))]
 
 namespace PrinoVia.Droid.Core.droidCustomRenders
 {
