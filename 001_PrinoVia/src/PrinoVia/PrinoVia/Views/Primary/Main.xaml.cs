@@ -23,7 +23,7 @@ namespace PrinoVia.Views.Primary
 
         public async void Loaded()
         {
-            //Una sola vez cada accion, aunque varios perfiles la tengan (la ultima que se muestra)
+            //Una sola vez cada accion, aunque varios perfiles la tengan (la del primer perfil que la muestra)
             SortedDictionary<int, Tuple<int, Grid, Grid, int>> actions = new SortedDictionary<int, Tuple<int, Grid, Grid, int>>();
             foreach (int perfil in App.thisUser.perfilList)
             {
@@ -32,7 +32,7 @@ namespace PrinoVia.Views.Primary
                     continue;
                 foreach (var action in profileActions.Item2)
                 {
-                    if (!actions.ContainsKey(action.Item1) || action.Item4 != -1)
+                    if (!actions.ContainsKey(action.Item1) || actions[action.Item1].Item4 == -1)
                         actions[action.Item1] = action;
                 }
             }
