@@ -69,10 +69,10 @@ namespace PrinoVia.Tests
         }
 
         [Fact]
-        public void TabbedViewShowsOneTabAtATime()
+        public void TabbedViewShowsOneTabAtATimeAsTabsComeAndGo()
         {
             TabbedView tabs = new TabbedView();
-            Label first = new Label(), second = new Label();
+            Label first = new Label(), second = new Label(), third = new Label(), fourth = new Label();
             tabs.childrens.Add(new TabbedViewContent { title = "Sofía", content = first });
             tabs.childrens.Add(new TabbedViewContent { title = "Tomás", content = second });
             Assert.True(first.IsVisible);
@@ -82,8 +82,20 @@ namespace PrinoVia.Tests
             Assert.False(first.IsVisible);
             Assert.True(second.IsVisible);
 
+            tabs.childrens.Add(new TabbedViewContent { title = "Patricia", content = third });
             tabs.childrens.RemoveAt(0);
-            Assert.Single(((Grid)second.Parent).Children);
+            Grid contents = (Grid)second.Parent;
+            Assert.Equal(new View[] { second, third }, contents.Children);
+            StackLayout titles = (StackLayout)((ScrollView)((StackLayout)contents.Parent).Children[0]).Content;
+            ((Button)((Grid)titles.Children[1]).Children[2]).SendClicked();
+            Assert.True(third.IsVisible);
+            Assert.False(second.IsVisible);
+
+            tabs.childrens[0] = new TabbedViewContent { title = "Tomás", content = fourth };
+            Assert.Equal(new View[] { fourth, third }, contents.Children);
+            tabs.childrens.Clear();
+            Assert.Empty(contents.Children);
+            Assert.Empty(titles.Children);
         }
 
         [Fact]

@@ -15,7 +15,6 @@ namespace PrinoVia.Core.CustomRenderers
 
         ObservableCollection<BoxView> titleIndList = new ObservableCollection<BoxView>();
         ObservableCollection<View> contentList = new ObservableCollection<View>();
-        int lastChildrenLength = 0;
         public TabbedView()
         {
             InitializeComponent();
@@ -25,7 +24,21 @@ namespace PrinoVia.Core.CustomRenderers
 
         void Childrens_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (childrens.Count > lastChildrenLength)
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                titleIndList.Clear();
+                contentList.Clear();
+                contentContainer.Children.Clear();
+                titleContainer.Children.Clear();
+            }
+            else if (e.OldItems != null)
+            {
+                titleIndList.RemoveAt(e.OldStartingIndex);
+                contentList.RemoveAt(e.OldStartingIndex);
+                contentContainer.Children.RemoveAt(e.OldStartingIndex);
+                titleContainer.Children.RemoveAt(e.OldStartingIndex);
+            }
+            if (e.NewItems != null)
             { 
                 foreach(TabbedViewContent contentItem in e.NewItems)
                 {
@@ -36,18 +49,18 @@ namespace PrinoVia.Core.CustomRenderers
 
                     BoxView titleInd = new BoxView { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.End, HeightRequest = 2, Color = Color.White };
                     tabButtonContainer.Children.Add(titleInd);
-                    titleIndList.Add(titleInd);
+                    titleIndList.Insert(e.NewStartingIndex, titleInd);
 
                     TouchBox button = new TouchBox { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill };
-                    int contentIndex = contentList.Count;
+                    int contentIndex = e.NewStartingIndex;
                     button.Click += (o, s) =>
                     {
-                        updateContent(contentIndex);
+                        updateContent(contentList.IndexOf(contentItem.content));
                     };
                     tabButtonContainer.Children.Add(button);
-                    titleContainer.Children.Add(tabButtonContainer);
-                    contentList.Add(contentItem.content);
-                    contentContainer.Children.Add(contentList[contentList.Count - 1]);
+                    titleContainer.Children.Insert(contentIndex, tabButtonContainer);
+                    contentList.Insert(contentIndex, contentItem.content);
+                    contentContainer.Children.Insert(contentIndex, contentList[contentIndex]);
 
                     if (contentIndex != 0)
                     {
@@ -61,14 +74,6 @@ namespace PrinoVia.Core.CustomRenderers
                     }
                 }
             }
-            else
-            {
-                titleIndList.RemoveAt(e.OldStartingIndex);
-                contentList.RemoveAt(e.OldStartingIndex);
-                contentContainer.Children.RemoveAt(e.OldStartingIndex);
-                titleContainer.Children.RemoveAt(e.OldStartingIndex);
-            }
-            lastChildrenLength = childrens.Count;
             if (titleContainer.Children.Count > 1 && !titleScrollView.IsVisible)
             {
                 titleScrollView.IsVisible = true;
