@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Android.Runtime;
+using PrinoVia.Core;
 using PrinoVia.Views.Secondary;
 using Xamarin.Forms;
 using Xunit;
@@ -90,6 +91,8 @@ namespace PrinoVia.Tests
         {
             LogIn();
             phone.Tap("Ejercicios");
+            App.rootFrame.navigate(new EjercicioViewer(new EjercicioClass { materiaName = "MAT." }));
+            phone.Tap("Salir"); // before its questions have come
             phone.Tap("MAT.");
             Shows("Pregunta 1 de 3.", "¿Cuánto es 3 · 4 + 2?");
             TapNamed("14");
@@ -211,7 +214,7 @@ namespace PrinoVia.Tests
             Assert.True(screen.IndexOf("06/10/2026") < pending && pending < screen.IndexOf("05/11/2026"), screen);
 
             phone.Tap("Pagar");
-            Assert.EndsWith("?NP=1001&RR=12345678", LastRecord("activity").Intent.Data.ToString());
+            Assert.Equal("https://portal.example/gnr/gnrpagos2PR_2.asp?NP=1001&RR=12345678", LastRecord("activity").Intent.Data.ToString());
         }
 
         [Fact]
@@ -222,6 +225,9 @@ namespace PrinoVia.Tests
             phone.Tap("Mis datos");
             Shows("12.345.678-5", "Patricia Rojas Soto", "14/05/1978");
             phone.Type("mailEntry", "patricia@nuevo.cl");
+            phone.Type("phoneEntry", "56987654320");
+            phone.Tap("Guardar");
+            ShowsAlert("Introduce un teléfono correcto.", "Aceptar");
             phone.Type("phoneEntry", "987654320");
             phone.Tap("Guardar");
             ShowsAlert("Se han modificado correctamente sus datos.", "Aceptar");

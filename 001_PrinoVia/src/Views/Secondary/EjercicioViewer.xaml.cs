@@ -133,7 +133,7 @@ namespace PrinoVia.Views.Secondary
 
         private void PrevButton_Click(object sender, EventArgs e)
         {
-            if(preguntaPos == preguntasContentList.Count)
+            if(preguntaPos == preguntasContentList.Count && preguntaPos > 0)
             {
                 preguntaPos--;
                 preguntasContentList[preguntasContentList.Count - 1].IsVisible = true;

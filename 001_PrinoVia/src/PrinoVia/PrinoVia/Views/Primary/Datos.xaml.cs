@@ -78,7 +78,18 @@ namespace PrinoVia.Views.Primary
             }
             if (!String.IsNullOrEmpty(phoneEntry.Text))
             {
-                App.thisUser.telefono = Convert.ToInt32(phoneEntry.Text);
+                if (int.TryParse(phoneEntry.Text, out int telefono))
+                {
+                    App.thisUser.telefono = telefono;
+                }
+                else
+                {
+                    await (App.rootFrame.DisplayAlert(
+                        "Error",
+                        "Introduce un teléfono correcto.",
+                        "Aceptar"));
+                    return;
+                }
             }
 
             var result = await App.apiHelper.ModifyUser(App.thisUser);

@@ -183,7 +183,7 @@ namespace PrinoVia.Views.Secondary
         private void payButton_Clicked(object sender, EventArgs e)
         {
 
-            Device.OpenUri(new System.Uri("http://portal.example/gnr/gnrpagos2PR_2.asp?NP=" + pagareId.ToString() + "&RR=" + App.thisUser.rut));
+            Device.OpenUri(new System.Uri("https://portal.example/gnr/gnrpagos2PR_2.asp?NP=" + pagareId.ToString() + "&RR=" + App.thisUser.rut));
             
         }
     }
