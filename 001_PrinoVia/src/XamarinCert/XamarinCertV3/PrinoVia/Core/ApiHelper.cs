@@ -148,7 +148,7 @@ namespace PrinoVia.Core
 				var ns = root.GetDefaultNamespace();
 				var elIter = root.Elements(ns + "Body")
 								.Elements(ns + "Procesos")
-								.Element("rutina")
+								.Elements("rutina")
 								.Descendants("v");
                 
                 var childs = new List<Children>();
@@ -842,9 +842,10 @@ namespace PrinoVia.Core
                                       .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo")
                                       .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo.errcode")
                                       .FirstOrDefault().Value);
-                var regAdvert = Convert.ToInt32(elements.Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro")
+                var regAdvert = elements.Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro")
+                                                .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo")
                                                 .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo.errdescription")
-                                                .FirstOrDefault().Value);
+                                                .FirstOrDefault().Value;
 
                 var note = Convert.ToInt32(elements.Elements(ns + "wsaplicacion_Response")
                                            .Elements(ns + "psalida")
@@ -852,13 +853,15 @@ namespace PrinoVia.Core
                                            .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo")
                                            .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo.errcode")
                                            .FirstOrDefault().Value);
-                var noteAdvert = Convert.ToInt32(elements.Elements(ns + "wsaplicacion_Response")
+                var noteAdvert = elements.Elements(ns + "wsaplicacion_Response")
                                                  .Elements(ns + "psalida")
+                                                .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro")
+                                                .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo")
                                                 .Elements(ns + "wwpbaseobjects.sdtsalida.msgregistro.errinfo.errdescription")
-                                                .FirstOrDefault().Value);
+                                                .FirstOrDefault().Value;
                 
                 var respCode = note | reg;
-                var respMsg = note == 0 ? regAdvert == 0 ? "" : "-5" : "-5";
+                var respMsg = note == 0 ? regAdvert == "" ? "" : "-5" : "-5";
 
 				return new QueryResponse(true, respCode, respMsg);
 			}
@@ -1521,7 +1524,7 @@ namespace PrinoVia.Core
             byte[] osArr = PrinoVia.Helpers.Settings.NewToken != null ? 
                 ((string)PrinoVia.Helpers.Settings.NewToken == "android" ? new byte[] { 0x00 } : new byte[] {0x01}) : new byte[] { 0x00 };
 
-            string stringOsArr = System.Text.Encoding.UTF8.GetString(osArr);
+            string stringOsArr = osArr[0].ToString();
             var data = new[] {
                 new Tuple<string, string>("devId", newToken.Token),
                 new Tuple<string, string>("userId", newToken.UserId.ToString()),
