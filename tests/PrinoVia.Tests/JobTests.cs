@@ -1,10 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Runtime;
+using Device;
+using PCLStorage;
 using PrinoVia.Core;
 using PrinoVia.Views.Secondary;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace PrinoVia.Tests
@@ -166,6 +170,15 @@ namespace PrinoVia.Tests
             phone.Tap("openIcon.png");
             Assert.EndsWith("/sd/Raldarex/materiales/formulario_geometria.pdf", LastRecord("activity").Intent.Data.ToString());
             Assert.True(File.Exists(Path.Combine(storage, "sd", "Raldarex", "materiales", "formulario_geometria.pdf")));
+
+            // the main thread stays free while a download runs
+            IFolder folder = FileSystem.Current.LocalStorage;
+            Task<bool> download = DependencyService.Get<ICommonFunctions>().DownloadFile(server.BaseUrl + "Materiales/guia_1_algebra.pdf", "guia.pdf", folder);
+            Assert.False(download.IsCompleted);
+            while (!download.IsCompleted)
+                MainThread.Current.RunUntilIdle(Phone.IdleTimeout);
+            lock (server.Data)
+                Assert.Equal(server.Data.Archivos["Materiales/guia_1_algebra.pdf"], File.ReadAllText(Path.Combine(storage, "local", "guia.pdf")));
         }
 
         [Fact]

@@ -21,7 +21,8 @@ namespace PrinoVia.Droid.Core
             var task = new AsyncDownloadTask();
 
             IFile file = await folder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
-            bool result = task.Execute(new string[] {fileUrl, file.Path}).GetResult();
+            task.Execute(new string[] {fileUrl, file.Path});
+            bool result = await Task.Run(() => task.GetResult());
 
             if (result)
                 return true;
