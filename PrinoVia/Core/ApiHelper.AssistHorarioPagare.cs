@@ -14,13 +14,13 @@ namespace PrinoVia.Core
 		public async Task<QueryResponse<List<AsistenciaExpClass>>> GetTotalAssist (string rut)
 		{
 			try {
-                var horarioResult = new List<AsistenciaExpClass> ();
+                var asistenciaResult = new List<AsistenciaExpClass> ();
 
-                List<Tuple<string, string>> cabeceraCualquiera = new List<Tuple<string, string>>();
-                cabeceraCualquiera.Add(new Tuple<string, string>("rut", rut));
-                cabeceraCualquiera.Add(new Tuple<string, string>("resumen", "1"));
+                List<Tuple<string, string>> parametros = new List<Tuple<string, string>>();
+                parametros.Add(new Tuple<string, string>("rut", rut));
+                parametros.Add(new Tuple<string, string>("resumen", "1"));
 
-                var content = new StringContent(XmlResponseSer(cabeceraCualquiera, "App_WS_AsistenciaTotalXRut", 1).ToString(), Encoding.UTF8, "text/xml");
+                var content = new StringContent(XmlResponseSer(parametros, "App_WS_AsistenciaTotalXRut", 1).ToString(), Encoding.UTF8, "text/xml");
                 var result = await new HttpClient().PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
@@ -33,9 +33,9 @@ namespace PrinoVia.Core
                         var responseBody = await result.Content.ReadAsStringAsync();
                         
 
-                        XDocument horarios = XDocument.Parse(responseBody.Replace("&lt;", "<").Replace("&gt;", ">"));
+                        XDocument asistencias = XDocument.Parse(responseBody.Replace("&lt;", "<").Replace("&gt;", ">"));
 
-                        var valoresNodes = horarios
+                        var valoresNodes = asistencias
                                             .Root
                                             .Element(soapEnvelopeNameSpace + "Body")
                                             .Element(xNamespace + "ProcesosResponse")
@@ -48,17 +48,17 @@ namespace PrinoVia.Core
                         }
 
                         foreach(XElement valorNode in valoresNodes){
-                            var horarioByDay = new AsistenciaExpClass{
+                            var asistenciaArea = new AsistenciaExpClass{
                                 areaId =  Convert.ToInt32(valorNode.Element(xNamespace + "id_area").Value),
                                 areaName = valorNode.Element(xNamespace + "area_app").Value,
                                 presente = Convert.ToInt32(valorNode.Element(xNamespace + "presente").Value),
                                 realizadas = Convert.ToInt32(valorNode.Element(xNamespace + "realizadas").Value),
                                 porcentaje = Convert.ToInt32(valorNode.Element(xNamespace + "porcen_asist").Value)
                             };
-                            horarioResult.Add(horarioByDay);
+                            asistenciaResult.Add(asistenciaArea);
                         }
 
-                        return new QueryResponse<List<AsistenciaExpClass>> (true, 0, "OK", horarioResult);
+                        return new QueryResponse<List<AsistenciaExpClass>> (true, 0, "OK", asistenciaResult);
                     }
                     catch (Exception xmle)
                     {
@@ -81,10 +81,10 @@ namespace PrinoVia.Core
             {
                 var horarioResult = new List<HorarioClass>();
                 
-                List<Tuple<string, string>> cabeceraCualquiera = new List<Tuple<string, string>>();
-                cabeceraCualquiera.Add(new Tuple<string, string>("rut", rut));
+                List<Tuple<string, string>> parametros = new List<Tuple<string, string>>();
+                parametros.Add(new Tuple<string, string>("rut", rut));
 
-                var content = new StringContent(XmlResponseSer(cabeceraCualquiera, "App_WS_horarios", 1).ToString(), Encoding.UTF8, "text/xml");
+                var content = new StringContent(XmlResponseSer(parametros, "App_WS_horarios", 1).ToString(), Encoding.UTF8, "text/xml");
                 var result = await new HttpClient().PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
@@ -152,10 +152,10 @@ namespace PrinoVia.Core
             {
                 var pagareResumeResult = new List<pagareResumeClass>();
 
-                List<Tuple<string, string>> cabeceraCualquiera = new List<Tuple<string, string>>();
-                cabeceraCualquiera.Add(new Tuple<string, string>("rut", rut));
+                List<Tuple<string, string>> parametros = new List<Tuple<string, string>>();
+                parametros.Add(new Tuple<string, string>("rut", rut));
 
-                var content = new StringContent(XmlResponseSer(cabeceraCualquiera, "App_ws_pagares_por_rut", 1).ToString(), Encoding.UTF8, "text/xml");
+                var content = new StringContent(XmlResponseSer(parametros, "App_ws_pagares_por_rut", 1).ToString(), Encoding.UTF8, "text/xml");
                 var result = await new HttpClient().PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
@@ -217,11 +217,11 @@ namespace PrinoVia.Core
             {
                 var resultado = new List<pagareInfoClass>();
 
-                List<Tuple<string, string>> cabeceraCualquiera = new List<Tuple<string, string>>();
-                cabeceraCualquiera.Add(new Tuple<string, string>("rut", rut));
-                cabeceraCualquiera.Add(new Tuple<string, string>("numPagare", pagareId.ToString()));
+                List<Tuple<string, string>> parametros = new List<Tuple<string, string>>();
+                parametros.Add(new Tuple<string, string>("rut", rut));
+                parametros.Add(new Tuple<string, string>("numPagare", pagareId.ToString()));
 
-                var content = new StringContent(XmlResponseSer(cabeceraCualquiera, "App_ws_cuotas_por_pagar_pagare", 1).ToString(), Encoding.UTF8, "text/xml");
+                var content = new StringContent(XmlResponseSer(parametros, "App_ws_cuotas_por_pagar_pagare", 1).ToString(), Encoding.UTF8, "text/xml");
                 var result = await new HttpClient().PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)

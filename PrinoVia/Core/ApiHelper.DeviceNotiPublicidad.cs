@@ -27,10 +27,10 @@ namespace PrinoVia.Core
 
 				string method = "IngresaDispositivo";
 
-				var queryDeviceAPI = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
-				queryDeviceAPI.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
+				var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
+				content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, queryDeviceAPI);
+				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
 				if (response.IsSuccessStatusCode)
 				{
 					try
@@ -38,24 +38,24 @@ namespace PrinoVia.Core
                         XNamespace xnsTempuri = XNamespace.Get("http://tempuri.org/");
                         XNamespace xnsInstance = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
                         XNamespace xnsSchema = XNamespace.Get("http://www.w3.org/2001/XMLSchema");
-                        XNamespace xNamespace1 = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+                        XNamespace xnsSoap = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
 
-                        string accData = await response.Content.ReadAsStringAsync();
+                        string responseBody = await response.Content.ReadAsStringAsync();
 
-						XElement result1 = XDocument.Parse(accData).Root.Element(xNamespace1 + "Body")
+						XElement result1 = XDocument.Parse(responseBody).Root.Element(xnsSoap + "Body")
 							.Element(xnsTempuri + method + "Response")
 							.Element(xnsTempuri + method + "Result");
 						if (!string.IsNullOrEmpty(result1.Value) && result1.Value != "[]")
 						{
-							var xzResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
+							var jsonResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
 
-							if ((string)xzResponse["responseCode"] == "0" || (string)xzResponse["responseCode"] == "1")
+							if ((string)jsonResponse["responseCode"] == "0" || (string)jsonResponse["responseCode"] == "1")
 							{
 								return new QueryResponse(true, 0, "Ok");
 							}
 							else
 							{
-								return new QueryResponse(false, (int)xzResponse["responseCode"], (string)xzResponse["responseMsg"]);
+								return new QueryResponse(false, (int)jsonResponse["responseCode"], (string)jsonResponse["responseMsg"]);
 							}
 						}
 						else
@@ -90,10 +90,10 @@ namespace PrinoVia.Core
 
 				string method = "IngresaNotificacion";
 
-				var queryDeviceAPI = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
-				queryDeviceAPI.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
+				var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
+				content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, queryDeviceAPI);
+				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
 				if (response.IsSuccessStatusCode)
 				{
 					try
@@ -101,24 +101,24 @@ namespace PrinoVia.Core
 						XNamespace xnsTempuri = XNamespace.Get("http://tempuri.org/");
 						XNamespace xnsInstance = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
 						XNamespace xnsSchema = XNamespace.Get("http://www.w3.org/2001/XMLSchema");
-						XNamespace xNamespace1 = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+						XNamespace xnsSoap = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
 
-						string accData = await response.Content.ReadAsStringAsync();
+						string responseBody = await response.Content.ReadAsStringAsync();
 
-						XElement result1 = XDocument.Parse(accData).Root.Element(xNamespace1 + "Body")
+						XElement result1 = XDocument.Parse(responseBody).Root.Element(xnsSoap + "Body")
 							.Element(xnsTempuri + method + "Response")
 							.Element(xnsTempuri + method + "Result");
 						if (!string.IsNullOrEmpty(result1.Value) && result1.Value != "[]")
 						{
-							var xzResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
+							var jsonResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
 
-							if ((string)xzResponse["responseCode"] == "0")
+							if ((string)jsonResponse["responseCode"] == "0")
 							{
 								return new QueryResponse(true, 0, "Ok");
 							}
 							else
 							{
-								return new QueryResponse(false, (int)xzResponse["responseCode"], (string)xzResponse["responseMsg"]);
+								return new QueryResponse(false, (int)jsonResponse["responseCode"], (string)jsonResponse["responseMsg"]);
 							}
 						}
 						else
@@ -152,10 +152,10 @@ namespace PrinoVia.Core
 
                     string method = "MarcarNotificacionComoLeida";
 
-                    var queryDeviceAPI = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
-                    queryDeviceAPI.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
+                    var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
+                    content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                    HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, queryDeviceAPI);
+                    HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
                     if (response.IsSuccessStatusCode)
                     {
                         try
@@ -163,20 +163,20 @@ namespace PrinoVia.Core
                             XNamespace xnsTempuri = XNamespace.Get("http://tempuri.org/");
                             XNamespace xnsInstance = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
                             XNamespace xnsSchema = XNamespace.Get("http://www.w3.org/2001/XMLSchema");
-                            XNamespace xNamespace1 = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+                            XNamespace xnsSoap = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
 
-                            string accData = await response.Content.ReadAsStringAsync();
+                            string responseBody = await response.Content.ReadAsStringAsync();
 
-                            XElement result1 = XDocument.Parse(accData).Root.Element(xNamespace1 + "Body")
+                            XElement result1 = XDocument.Parse(responseBody).Root.Element(xnsSoap + "Body")
                                 .Element(xnsTempuri + method + "Response")
                                 .Element(xnsTempuri + method + "Result");
                             if (!string.IsNullOrEmpty(result1.Value))
                             {
-                                var xzResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
+                                var jsonResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
 
-                                if ((string)xzResponse["responseCode"] != "0")
+                                if ((string)jsonResponse["responseCode"] != "0")
                                 {
-                                    return new QueryResponse(false, (int)xzResponse["responseCode"], (string)xzResponse["responseMsg"]);
+                                    return new QueryResponse(false, (int)jsonResponse["responseCode"], (string)jsonResponse["responseMsg"]);
                                 }
                             }
                             else
@@ -211,10 +211,10 @@ namespace PrinoVia.Core
 
 				string method = "ObtenerPublicidad";
 
-				var queryDeviceAPI = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
-				queryDeviceAPI.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
+				var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
+				content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, queryDeviceAPI);
+				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
 				if (response.IsSuccessStatusCode)
 				{
 					try
@@ -222,11 +222,11 @@ namespace PrinoVia.Core
 						XNamespace xnsTempuri = XNamespace.Get("http://tempuri.org/");
 						XNamespace xnsInstance = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
 						XNamespace xnsSchema = XNamespace.Get("http://www.w3.org/2001/XMLSchema");
-						XNamespace xNamespace1 = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+						XNamespace xnsSoap = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
 
-						string accData = await response.Content.ReadAsStringAsync();
+						string responseBody = await response.Content.ReadAsStringAsync();
 
-						XElement result1 = XDocument.Parse(accData).Root.Element(xNamespace1 + "Body")
+						XElement result1 = XDocument.Parse(responseBody).Root.Element(xnsSoap + "Body")
 							.Element(xnsTempuri + method + "Response")
 							.Element(xnsTempuri + method + "Result");
 						if (!string.IsNullOrEmpty(result1.Value) && result1.Value != "[]")
@@ -234,12 +234,12 @@ namespace PrinoVia.Core
 							if (!Regex.Match(result1.Value, "errorCode", RegexOptions.IgnoreCase).Success)
                             {
                                 //El servicio devolvio un objeto JSON
-								var objDataDevice = JsonConvert.DeserializeObject<List<JObject>>(CommonFunctions.ReformatString(result1.Value)).FirstOrDefault();
+								var objPublicidad = JsonConvert.DeserializeObject<List<JObject>>(CommonFunctions.ReformatString(result1.Value)).FirstOrDefault();
 
                                 PublicidadClass output = new PublicidadClass()
                                 {
-                                    imageUrl = (string)objDataDevice["Pub_Logo"],
-                                    text = (string)objDataDevice["Pub_Texto"]
+                                    imageUrl = (string)objPublicidad["Pub_Logo"],
+                                    text = (string)objPublicidad["Pub_Texto"]
                                 };
 
                                 if(!Uri.IsWellFormedUriString(output.imageUrl, UriKind.Absolute))
@@ -283,10 +283,10 @@ namespace PrinoVia.Core
 
                 string method = "ObtenerMat_Doc";
 
-                var queryDeviceAPI = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
-                queryDeviceAPI.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
+                var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
+                content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, queryDeviceAPI);
+                HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
                 if (response.IsSuccessStatusCode)
                 {
                     try
@@ -294,24 +294,24 @@ namespace PrinoVia.Core
                         XNamespace xnsTempuri = XNamespace.Get("http://tempuri.org/");
                         XNamespace xnsInstance = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
                         XNamespace xnsSchema = XNamespace.Get("http://www.w3.org/2001/XMLSchema");
-                        XNamespace xNamespace1 = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+                        XNamespace xnsSoap = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
 
-                        string accData = await response.Content.ReadAsStringAsync();
+                        string responseBody = await response.Content.ReadAsStringAsync();
 
-                        XElement result1 = XDocument.Parse(accData).Root.Element(xNamespace1 + "Body")
+                        XElement result1 = XDocument.Parse(responseBody).Root.Element(xnsSoap + "Body")
                             .Element(xnsTempuri + method + "Response")
                             .Element(xnsTempuri + method + "Result");
                         if (!string.IsNullOrEmpty(result1.Value) && result1.Value != "[]")
                         {
-                            var xzResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
+                            var jsonResponse = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(result1.Value));
 
-                            if ((string)xzResponse["errorCode"] == "0")
+                            if ((string)jsonResponse["errorCode"] == "0")
                             {
-                                return new QueryResponse<string>(true, 0, "Ok", (string)xzResponse["matDoc"]);
+                                return new QueryResponse<string>(true, 0, "Ok", (string)jsonResponse["matDoc"]);
                             }
                             else
                             {
-                                return new QueryResponse<string>(false, (int)xzResponse["errorCode"], (string)xzResponse["errorMsg"], "");
+                                return new QueryResponse<string>(false, (int)jsonResponse["errorCode"], (string)jsonResponse["errorMsg"], "");
                             }
                         }
                         else

@@ -242,28 +242,28 @@ namespace PrinoVia.Core
                         XNamespace envns = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
                         string cleanedXmlResponse = await response.Content.ReadAsStringAsync();
                         cleanedXmlResponse = cleanedXmlResponse.Replace("&lt;", "<").Replace("&gt;", ">");
-                        IEnumerable<XElement> programaRows = XDocument.Parse(cleanedXmlResponse).Root
+                        IEnumerable<XElement> cursoRows = XDocument.Parse(cleanedXmlResponse).Root
                             .Element(envns + "Body").Element(myns + "ProcesosResponse")
                             .Element(myns + "ProcesosResult").Element(myns + "NewDataSet")
                             .Elements(myns + "Table1");
 
-                        if (programaRows.Count() == 0)
+                        if (cursoRows.Count() == 0)
                         {
                             return new QueryResponse<List<RaldarexCurso>>(false, -2, "Sin datos para cargar.", null);
                         }
                         else
                         {
-                            foreach (var programaCur in programaRows)
+                            foreach (var cursoCur in cursoRows)
                             {
 
-                                RaldarexCurso programaRow = new RaldarexCurso()
+                                RaldarexCurso cursoRow = new RaldarexCurso()
                                 {
-                                    TipoId = Convert.ToInt32(programaCur.Element(myns + "id_tipo").Value),
-                                    CursoName = programaCur.Element(myns + "Curso").Value,
-                                    CursoBloque = programaCur.Element(myns + "diabloque").Value,
+                                    TipoId = Convert.ToInt32(cursoCur.Element(myns + "id_tipo").Value),
+                                    CursoName = cursoCur.Element(myns + "Curso").Value,
+                                    CursoBloque = cursoCur.Element(myns + "diabloque").Value,
                                 };
 
-                                pageCursos.Add(programaRow);
+                                pageCursos.Add(cursoRow);
                             }
                             return new QueryResponse<List<RaldarexCurso>>(true, 0, "OK", pageCursos);
                         }

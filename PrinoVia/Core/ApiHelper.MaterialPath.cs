@@ -20,7 +20,7 @@ namespace PrinoVia.Core
 
     public partial class ApiHelper
     {
-        public async Task<QueryResponse<string>> getUserId(int matId)
+        public async Task<QueryResponse<string>> GetMaterialPath(int matId)
         {
             try
             {
@@ -41,11 +41,11 @@ namespace PrinoVia.Core
                     try
                     {
                         XNamespace ns = XNamespace.Get("http://tempuri.org/");
-                        XNamespace elements = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
+                        XNamespace soapenv = XNamespace.Get("http://schemas.xmlsoap.org/soap/envelope/");
 
                         var root = XDocument.Parse(await response.Content.ReadAsStringAsync()).Root;
                         var nodos = root
-                            .Element(elements + "Body").Element(ns + $"{funcion}Response")
+                            .Element(soapenv + "Body").Element(ns + $"{funcion}Response")
                             .Element(ns + $"{funcion}Result");
 
                         if (!String.IsNullOrEmpty(nodos.Value) && nodos.Value != "")

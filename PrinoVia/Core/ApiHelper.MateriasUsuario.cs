@@ -136,7 +136,7 @@ namespace PrinoVia.Core
                         {
                             JObject jOutput = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(output.Value));
                             if ((string)jOutput["responseCode"] == "0")
-                                return new QueryResponse(true, (int)0, "Ok");
+                                return new QueryResponse(true, 0, "Ok");
                             else
                                 return new QueryResponse(false, (int)jOutput["responseCode"], (string)jOutput["responseMsg"]);
                         }
@@ -274,7 +274,7 @@ namespace PrinoVia.Core
                         {
                             JObject jOutput = JsonConvert.DeserializeObject<JObject>(CommonFunctions.ReformatString(output.Value));
                             if ((string)jOutput["responseCode"] == "0")
-                                return new QueryResponse(true, (int)0, "Ok");
+                                return new QueryResponse(true, 0, "Ok");
                             else
                                 return new QueryResponse(false, (int)jOutput["responseCode"], (string)jOutput["responseMsg"]);
                         }

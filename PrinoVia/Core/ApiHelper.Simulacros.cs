@@ -181,7 +181,7 @@ namespace PrinoVia.Core
                             return new QueryResponse<List<SimInscrito>>(true, 0, "OK", new List<SimInscrito>());
                         }
 
-                        var xTables = ((xOutput as XElement)).Elements(ws + "Table1");
+                        var xTables = xOutput.Elements(ws + "Table1");
 
                         if (xTables.Count() == 0) {
                             return new QueryResponse<List<SimInscrito>>(false, -2, "Sin datos para cargar.");
