@@ -26,8 +26,7 @@ namespace PrinoVia
             loginGrid.IsVisible = true;
             loginIndicator.IsEnabled = true;
             //Recuperar el usuario guardado
-            object temp = await StorageCore.GenericGetObject("savedUser.json", FileSystem.Current.LocalStorage, typeof(Usuario));
-            Usuario user = (Usuario)temp;
+            Usuario user = (Usuario)await StorageCore.GenericGetObject("savedUser.json", FileSystem.Current.LocalStorage, typeof(Usuario));
             if(user != null)
             {
                 //Se realiza la consulta a la API

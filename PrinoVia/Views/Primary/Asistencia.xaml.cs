@@ -263,7 +263,7 @@ namespace PrinoVia.Views.Primary
             Grid.SetColumnSpan(separator, 4);
             visualDataGrid.Children.Add(separator);
 
-            Label areasplLabel = new Label()
+            Label areaLabel = new Label()
             {
                 Text = "Clase",
                 TextColor = Color.FromHex("#ffd729"),
@@ -273,8 +273,8 @@ namespace PrinoVia.Views.Primary
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Center
             };
-            Grid.SetColumn(areasplLabel, 0);
-            visualDataGrid.Children.Add(areasplLabel);
+            Grid.SetColumn(areaLabel, 0);
+            visualDataGrid.Children.Add(areaLabel);
 
             Label realizadasLabel = new Label()
             {

@@ -18,8 +18,8 @@ namespace PrinoVia.Views.Primary
             //build date label
             actualYearLabel.Text = DateTime.Today.Year.ToString();
 
-            int scheduledErrorCounter = 0;
-            Core.ApiHelper.QueryResponse scheduledError = new Core.ApiHelper.QueryResponse ( true , 0 , "Ok" );
+            int errorCounter = 0;
+            Core.ApiHelper.QueryResponse lastError = new Core.ApiHelper.QueryResponse ( true , 0 , "Ok" );
 
             App.rootFrame.showLoadingScreen ( "Cargando..." );
             foreach (var child in App.thisUser.childrenList)
@@ -91,15 +91,15 @@ namespace PrinoVia.Views.Primary
                 }
                 else
                 {
-                    scheduledErrorCounter++;
-                    scheduledError = new Core.ApiHelper.QueryResponse ( false , pagaresQuery.RespCode, pagaresQuery.RespMsg );
+                    errorCounter++;
+                    lastError = new Core.ApiHelper.QueryResponse ( false , pagaresQuery.RespCode, pagaresQuery.RespMsg );
                 }
             }
             App.rootFrame.hideLoadingScreen();
 
-            if (scheduledErrorCounter == App.thisUser.childrenList.Count)
+            if (errorCounter == App.thisUser.childrenList.Count)
             {
-                await App.rootFrame.DisplayAlert ( "Error:" , $"({scheduledError.RespCode}) {scheduledError.RespMsg}" , "Aceptar" );
+                await App.rootFrame.DisplayAlert ( "Error:" , $"({lastError.RespCode}) {lastError.RespMsg}" , "Aceptar" );
                 App.rootFrame.goBack ();
             }
         }

@@ -14,7 +14,7 @@ namespace PrinoVia.Views.Primary
         }
         public async void Loaded()
         {
-            int successAmount = 0;
+            int errorAmount = 0;
             App.rootFrame.showLoadingScreen("Cargando...");
             foreach (Children child in App.thisUser.childrenList)
             {
@@ -38,11 +38,11 @@ namespace PrinoVia.Views.Primary
                         "Error:",
                         $"({result.RespCode}) {result.RespMsg}",
                         "Aceptar"));
-                    successAmount += 1;
+                    errorAmount += 1;
                 }
             }
             App.rootFrame.hideLoadingScreen();
-            if (successAmount == App.thisUser.childrenList.Count)
+            if (errorAmount == App.thisUser.childrenList.Count)
             {
                 App.rootFrame.goBack();
             }

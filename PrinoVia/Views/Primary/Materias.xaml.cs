@@ -143,9 +143,9 @@ namespace PrinoVia.Views.Primary
                     Grid.SetColumn(ramoOpenArrow = (UniversalImage)materiaGrid.Children[0], 0);
                     Grid.SetColumn(ramoCloseArrow = (UniversalImage)materiaGrid.Children[1], 0);
 
-                    Grid.SetColumn((Label)materiaGrid.Children[2], 1);
+                    Grid.SetColumn(materiaGrid.Children[2], 1);
 
-                    Grid.SetColumnSpan((TouchBox)materiaGrid.Children[3], 2);
+                    Grid.SetColumnSpan(materiaGrid.Children[3], 2);
 
 
                     ramoHeaderGrid.Children.Add(materiaGrid);
@@ -276,7 +276,7 @@ namespace PrinoVia.Views.Primary
 
 
                             //Creación de grilla de contenido
-                            var contingridGrid = new Grid()
+                            var contentGrid = new Grid()
                             {
                                 HorizontalOptions = LayoutOptions.Fill,
                                 ColumnDefinitions = new ColumnDefinitionCollection()
@@ -316,7 +316,7 @@ namespace PrinoVia.Views.Primary
                                 VerticalOptions = LayoutOptions.Center
                             };
                             Grid.SetColumn(fecha, 0);
-                            contingridGrid.Children.Add(fecha);
+                            contentGrid.Children.Add(fecha);
 
                             var decription = new Label()
                             {
@@ -329,7 +329,7 @@ namespace PrinoVia.Views.Primary
                                 VerticalOptions = LayoutOptions.Center
                             };
                             Grid.SetColumn(decription, 1);
-                            contingridGrid.Children.Add(decription);
+                            contentGrid.Children.Add(decription);
 
                             Grid materialActionGrid = new Grid()
                             {
@@ -428,7 +428,7 @@ namespace PrinoVia.Views.Primary
 
                             };
                             loadActions();
-                            contingridGrid.Children.Add(materialActionGrid);
+                            contentGrid.Children.Add(materialActionGrid);
 
 
                             //Agregar BV al final de la grilla
@@ -440,10 +440,10 @@ namespace PrinoVia.Views.Primary
                                 HeightRequest = 1
                             };
                             Grid.SetColumnSpan(bv, 3);
-                            contingridGrid.Children.Add(bv);
+                            contentGrid.Children.Add(bv);
 
                             //Agregar grilla a la grilla principal
-                            ramoContainer.Children.Add(contingridGrid);
+                            ramoContainer.Children.Add(contentGrid);
                         }
                     }
                     else

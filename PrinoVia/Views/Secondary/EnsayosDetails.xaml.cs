@@ -160,7 +160,7 @@ namespace PrinoVia.Views.Secondary
                         
                         foreach (var salaSimDayList in salaSimList.GroupBy(u => u.fecha).Select(grp => grp.ToList()).ToList())
                         {
-                            var thisXIndex = fechaHourGridList.Count;
+                            var thisDayIndex = fechaHourGridList.Count;
                             
                             // grid fecha a seleccionar
                             var fechaGrid = new Grid()
@@ -194,7 +194,7 @@ namespace PrinoVia.Views.Secondary
                                     selectedPruebaId = -1;
                                     selectPruebaOk.IsEnabled = false;
                                     
-                                    if (f == thisXIndex)
+                                    if (f == thisDayIndex)
                                     {
                                         fechaHourGridList[f].IsVisible = true;
                                         fechaGridList[f].BackgroundColor = Color.FromRgba(0, 0, 0, 50);
@@ -215,11 +215,11 @@ namespace PrinoVia.Views.Secondary
                             
                             var fechaHourGrid = new StackLayout();
 
-                            var TWI = 0;
+                            var hourIndex = 0;
                             
                             foreach (var salaSimHourToSelect in salaSimDayList)
                             {
-                                var XYIndex = TWI;
+                                var thisHourIndex = hourIndex;
                                 
                                 var hourGrid = new Grid()
                                 {
@@ -253,7 +253,7 @@ namespace PrinoVia.Views.Secondary
                                     
                                     for (int h = 0; h < hourGridList.Count; h++)
                                     {
-                                        if (h == XYIndex)
+                                        if (h == thisHourIndex)
                                         {
                                             hourGridList[h].BackgroundColor = Color.FromRgba(0, 0, 0, 50);
                                         }
@@ -284,7 +284,7 @@ namespace PrinoVia.Views.Secondary
                                     hourGrid.BackgroundColor = Color.Transparent;
                                 };
                                 
-                                TWI++;
+                                hourIndex++;
                                 
                                 // subscribe para recargar si es que se inscribe en este mismo ciclo
                                 EnsayoInscrited += (sender, id) => 
@@ -312,7 +312,7 @@ namespace PrinoVia.Views.Secondary
 
                             fechaGrid.Children.Add(fechaGridLineSep);
                             
-                            if (thisXIndex == 0)
+                            if (thisDayIndex == 0)
                             {
                                 fechaHourGrid.IsVisible = true;
                                 fechaGrid.BackgroundColor = Color.FromRgba(0, 0, 0, 50);

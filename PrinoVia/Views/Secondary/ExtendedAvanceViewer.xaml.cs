@@ -34,11 +34,11 @@ namespace PrinoVia.Views.Secondary
 					};
 					mainDataGrid.ColumnDefinitions = new ColumnDefinitionCollection();
 					for (var i = 0; i < 3; i++) {
-						var newRow = new ColumnDefinition();
-						newRow.Width = new GridLength (1, GridUnitType.Star);
-						mainDataGrid.ColumnDefinitions.Add (newRow);
+						var newColumn = new ColumnDefinition();
+						newColumn.Width = new GridLength (1, GridUnitType.Star);
+						mainDataGrid.ColumnDefinitions.Add (newColumn);
 					}
-					var icausaLabel = new Label {
+					var pruebaIdLabel = new Label {
 						Text = item.pruebaId.ToString(),
 						TextColor = Color.White,
 						Margin = new Thickness (5, 5, 0, 5),
@@ -46,9 +46,9 @@ namespace PrinoVia.Views.Secondary
 						HorizontalOptions = LayoutOptions.Start,
 						VerticalOptions = LayoutOptions.Center
 					};
-					Grid.SetColumn (icausaLabel, 0);
-					mainDataGrid.Children.Add (icausaLabel);
-					var fechacausaLabel = new Label {
+					Grid.SetColumn (pruebaIdLabel, 0);
+					mainDataGrid.Children.Add (pruebaIdLabel);
+					var fechaLabel = new Label {
 						Text = item.fechaCorreccion.ToString("dd/MM/yyyy"),
 						TextColor = Color.White,
 						Margin = new Thickness (0, 5),
@@ -56,9 +56,9 @@ namespace PrinoVia.Views.Secondary
 						HorizontalOptions = LayoutOptions.Start,
 						VerticalOptions = LayoutOptions.Center
 					};
-					Grid.SetColumn (fechacausaLabel, 1);
-					mainDataGrid.Children.Add (fechacausaLabel);
-					var puncausaLabel = new Label {
+					Grid.SetColumn (fechaLabel, 1);
+					mainDataGrid.Children.Add (fechaLabel);
+					var puntajeLabel = new Label {
 						Text = item.puntaje.ToString(),
 						TextColor = Color.White,
 						Margin = new Thickness (0, 5, 5, 5),
@@ -67,16 +67,16 @@ namespace PrinoVia.Views.Secondary
 						HorizontalOptions = LayoutOptions.Start,
 						VerticalOptions = LayoutOptions.Center
 					};
-					Grid.SetColumn (puncausaLabel, 2);
-					mainDataGrid.Children.Add (puncausaLabel);
-					var motBox = new BoxView {
+					Grid.SetColumn (puntajeLabel, 2);
+					mainDataGrid.Children.Add (puntajeLabel);
+					var bottomBorderBoxView = new BoxView {
 						HorizontalOptions = LayoutOptions.Fill,
 						VerticalOptions = LayoutOptions.End,
 						Color = Color.White,
 						HeightRequest = 1
 					};
-					Grid.SetColumnSpan (motBox, 3);
-					mainDataGrid.Children.Add (motBox);
+					Grid.SetColumnSpan (bottomBorderBoxView, 3);
+					mainDataGrid.Children.Add (bottomBorderBoxView);
 					noteAvanceStack.Children.Add (mainDataGrid);
 				}
 			}

@@ -26,7 +26,7 @@ namespace PrinoVia.Views.Secondary
 
         public async void Loaded()
         {
-            int revisedRequest = 0;
+            int failedRequests = 0;
 
             QueryResponse topResponse = new QueryResponse(true, 0, "Ok");
 
@@ -148,7 +148,7 @@ namespace PrinoVia.Views.Secondary
                 }
                 else if (!avanceListResp.IsSuccess)
                 {
-                    ++revisedRequest;
+                    ++failedRequests;
                     topResponse = new QueryResponse(false, avanceListResp.RespCode, avanceListResp.RespMsg);
                 }
 
@@ -168,11 +168,11 @@ namespace PrinoVia.Views.Secondary
             }
             else
             {
-                ++revisedRequest;
+                ++failedRequests;
                 topResponse = new QueryResponse(false, avanceResumeResp.RespCode, avanceResumeResp.RespMsg);
             }
 
-            if (revisedRequest == App.thisUser.childrenList.Count)
+            if (failedRequests == App.thisUser.childrenList.Count)
             {
                 await App.rootFrame.DisplayAlert("Error:", $"({topResponse.RespCode}) {topResponse.RespMsg}", "Aceptar");
 
