@@ -63,17 +63,17 @@ namespace PrinoVia.Droid
 
             PendingIntent resultPendingIntent = PendingIntent.GetActivity(Android.App.Application.Context,
                 0, resultIntent, PendingIntentFlags.UpdateCurrent);
-            Android.App.Notification notification1 = new global::Android.Support.V4.App.NotificationCompat.Builder(global::Android.App.Application.Context)
+            Android.App.Notification notification = new global::Android.Support.V4.App.NotificationCompat.Builder(global::Android.App.Application.Context)
                 .SetContentTitle(titulo)
                 .SetContentText(descripcion)
                 .SetContentIntent(resultPendingIntent)
                 .SetSmallIcon(Resource.Drawable.icon2)
                 .Build();
 
-            notification1.Flags = NotificationFlags.AutoCancel;
+            notification.Flags = NotificationFlags.AutoCancel;
 
             NotificationManager notificationManager = Android.App.Application.Context.GetSystemService(Context.NotificationService) as NotificationManager;
-            notificationManager.Notify(0, notification1);
+            notificationManager.Notify(0, notification);
         }
 
         private void Push_OnNotificationError(object source, Plugin.PushNotification.Abstractions.PushNotificationErrorEventArgs e)

@@ -130,13 +130,13 @@ namespace PrinoVia.Droid.Core
 
         public void GetSDPermission()
         {
-            bool callbackPermission, requestPermission, writeExternalStorage;
+            bool showRationale, requestPermission, lacksWritePermission;
             int writePermissionCode;
             try
             {
-                writeExternalStorage = (Application.Context.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted);
-                callbackPermission = ActivityCompat.ShouldShowRequestPermissionRationale(Xamarin.Forms.Forms.Context as Activity, Android.Manifest.Permission.WriteExternalStorage);
-                requestPermission = (writeExternalStorage && (!callbackPermission));
+                lacksWritePermission = (Application.Context.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted);
+                showRationale = ActivityCompat.ShouldShowRequestPermissionRationale(Xamarin.Forms.Forms.Context as Activity, Android.Manifest.Permission.WriteExternalStorage);
+                requestPermission = (lacksWritePermission && (!showRationale));
                 writePermissionCode = 0;
 
                 if (requestPermission)

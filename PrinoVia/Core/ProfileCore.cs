@@ -48,7 +48,7 @@ namespace PrinoVia.Core
         public static Tuple<bool, List<Tuple<int, Grid, Grid, int>>> getProfileActions(int profileIdFromUser)
         {
             List<Tuple<int, Grid, Grid, int>> profileActionCollection = new List<Tuple<int, Grid, Grid, int>>();
-            int genericProfileId = getProfileIdByString(profileIdFromUser);
+            int genericProfileId = getGenericProfileId(profileIdFromUser);
             if (genericProfileId == -1)
                 return null;
 
@@ -124,7 +124,7 @@ namespace PrinoVia.Core
                             }
                             else if (x == 9) // Notificaciones es especial
                             {
-                                var notigrid = new StackLayout()
+                                var notiStack = new StackLayout()
                                 {
                                     HorizontalOptions = LayoutOptions.Center,
                                     VerticalOptions = LayoutOptions.Center,
@@ -139,7 +139,7 @@ namespace PrinoVia.Core
                                     Aspect = Aspect.AspectFill
                                 };
 
-                                notigrid.Children.Add(iconNoti);
+                                notiStack.Children.Add(iconNoti);
 
 
 
@@ -159,10 +159,10 @@ namespace PrinoVia.Core
                                         VerticalOptions = LayoutOptions.Center,
                                     };
                                 }
-                                notigrid.Children.Add(Main.notificacionesLabel);
+                                notiStack.Children.Add(Main.notificacionesLabel);
 
-                                Grid.SetRow(notigrid, 1);
-                                carGrid.Children.Add(notigrid);
+                                Grid.SetRow(notiStack, 1);
+                                carGrid.Children.Add(notiStack);
                             }
                             else
                             {
@@ -292,7 +292,7 @@ namespace PrinoVia.Core
         }
 
 
-        static private int getProfileIdByString(int input)
+        static private int getGenericProfileId(int input)
         {
             if (input == 2) return 4; //apoderado
             if (input == 9) return 5; //funcionario

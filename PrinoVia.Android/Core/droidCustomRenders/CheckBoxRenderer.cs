@@ -14,8 +14,7 @@ namespace PrinoVia.Droid.Core.droidCustomRenders
             base.OnElementChanged(e);
             if (Control == null)
             {
-                var radioButton = new Android.Widget.CheckBox(Context);
-                SetNativeControl(radioButton);
+                SetNativeControl(new Android.Widget.CheckBox(Context));
             }
 
             Control.CheckedChange += (sender, args) =>

@@ -34,13 +34,13 @@ namespace PrinoVia.Core.NotificationCore
                 }
                 else
                 {
-                    NotificationTokenClass customerToken = new NotificationTokenClass();
-                    customerToken.token = token;
-                    customerToken.usuarioId = App.thisUser.id;
+                    NotificationTokenClass newToken = new NotificationTokenClass();
+                    newToken.token = token;
+                    newToken.usuarioId = App.thisUser.id;
 
-                    if ((await App.apiHelper.RegisterDevice(customerToken)).IsSuccess)
+                    if ((await App.apiHelper.RegisterDevice(newToken)).IsSuccess)
                     {
-                        await StorageCore.GenericSaveObject(customerToken, "savedToken.json", FileSystem.Current.LocalStorage, typeof(NotificationTokenClass));
+                        await StorageCore.GenericSaveObject(newToken, "savedToken.json", FileSystem.Current.LocalStorage, typeof(NotificationTokenClass));
                     }
                     else
                     {
