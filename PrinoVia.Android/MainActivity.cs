@@ -38,6 +38,13 @@ namespace PrinoVia.Droid
             current = this;
         }
 
+        protected override void OnDestroy()
+        {
+            Plugin.PushNotification.CrossPushNotification.Current.OnNotificationError -= Push_OnNotificationError;
+            Plugin.PushNotification.CrossPushNotification.Current.OnNotificationReceived -= Push_OnNotificationReceived;
+            base.OnDestroy();
+        }
+
         public void Push_OnNotificationReceived(object source, Plugin.PushNotification.Abstractions.PushNotificationDataEventArgs e)
         {
             string titulo = "";

@@ -123,7 +123,7 @@ namespace PrinoVia
 		bool IsRutDigit(char input)
 		{
 			//Agregado de número validos
-			char[] validDigits = { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', 'k' };
+			char[] validDigits = { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', 'k', 'K' };
 			
 			//Buscar en la lista si el input es igual a alguno que se haya agregado
 			for (int i = 0; i < validDigits.Length; i++)

@@ -16,6 +16,7 @@ namespace PrinoVia
         public bool needBackButton;
         List<ContentView> navigationStack = new List<ContentView>();
         private int prevHambActionGridsLength = hambActionGrids.Count;
+        private bool publicidadMoving;
 
         public RootFrame()
         {
@@ -190,6 +191,7 @@ namespace PrinoVia
                 }
                 catch { }
                 App.thisUser = null;
+                hambActionGrids.CollectionChanged -= HambActionGrids_CollectionChanged;
                 Application.Current.MainPage = new Login();
                 App.rootFrame = new RootFrame();
             }
@@ -227,7 +229,8 @@ namespace PrinoVia
                     adsContainer.IsVisible = true;
                     adsImage.Source = ImageSource.FromUri(new Uri(response.Object.imageUrl));
                     adsLabel.Text = response.Object.text;
-                    MovePublicidadCycle();
+                    if (!publicidadMoving)
+                        MovePublicidadCycle();
                 }
                 else
                 {
@@ -241,11 +244,12 @@ namespace PrinoVia
         {
             try
             {
+                publicidadMoving = true;
                 adsGrid.TranslationX = Width;
                 await adsGrid.TranslateTo(-Width, 0, Convert.ToUInt32(Width * 15));
                 MovePublicidadCycle();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { publicidadMoving = false; }
         }
     }
 }

@@ -39,7 +39,7 @@ namespace PrinoVia.Core
                             .Root.Element(envns + "Body").Element(myns + "ProcesosResponse")
                             .Element(myns + "ProcesosResult").Value;
                         Match apiResultError = Regex.Match(apiResult + ";", @"([\d]+)(:| )(.*?);", RegexOptions.RightToLeft);
-                        if (Regex.Match(apiResult, @"OK", RegexOptions.IgnoreCase).Success)
+                        if (Regex.Match(apiResult, @"\bOK\b", RegexOptions.IgnoreCase).Success)
                         {
                             return new QueryResponse(true, 0, "Ok");
                         }

@@ -394,8 +394,7 @@ namespace PrinoVia.Core
 				{
 					Rut = newRoot.Descendants(ns + "Rut_Alumno").FirstOrDefault().Value,
 					Codigo = newRoot.Descendants(ns + "Codigo_Nivel").FirstOrDefault().Value,
-                    Porcentaje = 0,
-					Fecha = newRoot.Descendants(ns + "Porcentaje_Actual").FirstOrDefault().Value,
+                    Porcentaje = Convert.ToInt32(newRoot.Descendants(ns + "Porcentaje_Actual").FirstOrDefault().Value),
 				};
 
 				return new QueryResponse<AsistenciaClass>(true, 0, "", asistencia);

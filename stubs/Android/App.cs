@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.App (not the real library): the members PrinoVia calls, plus the entry
 // Android's Instrumentation uses to create an activity. NotificationManager.Notify records the posted notification;
-// Finish records the finished activity.
+// Finish records the finished activity, which the OS then destroys.
 using System;
 using Android.Content;
 using Android.OS;
@@ -33,6 +33,10 @@ namespace Android.App
             OnCreate(savedInstanceState);
         }
 
+        protected virtual void OnDestroy()
+        {
+        }
+
         public virtual void OnBackPressed()
         {
             Finish();
@@ -42,6 +46,7 @@ namespace Android.App
         {
             IsFinishing = true;
             DeviceLog.Add(new DeviceRecord("finished", GetType().FullName));
+            OnDestroy();
         }
     }
 

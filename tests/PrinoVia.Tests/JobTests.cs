@@ -125,10 +125,16 @@ namespace PrinoVia.Tests
             phone.Tap("Sofía");
             phone.Tap("Ensayos por rendir");
             phone.Tap("checkEnsayo.png");
+            phone.Tap("Cancelar");
+            phone.Tap("checkEnsayo.png");
             phone.Tap("Sala A-101, de 09:00 a 11:20");
+            StringWriter requests = new StringWriter();
+            server.Log = requests;
             phone.Tap("Aceptar");
             ShowsAlert("Se ha inscrito correctamente al ensayo.", "Aceptar");
             Shows("9 de Enero de 09:00-11:20. Sala A-101");
+            // the sign-ups are read again once, not once for each time the choice was opened
+            Assert.Single(requests.ToString().Split('\n'), line => line.Contains("App_ws_SimulacrosInscritosAlumno"));
             lock (server.Data)
             {
                 Assert.Contains(server.Data.Inscripciones, sign => sign.Rut == "21456789" && sign.Evento == 601);
@@ -257,6 +263,7 @@ namespace PrinoVia.Tests
         public void Job15LogOutAsksAndForgetsTheUser()
         {
             LogIn();
+            RootFrame loggedOutFrame = App.rootFrame;
             phone.Tap("Menú");
             phone.Tap("Cerrar sesión");
             phone.Answer("Cancelar");
@@ -277,6 +284,7 @@ namespace PrinoVia.Tests
             phone.Tap("Menú");
             Assert.Single(Screen().Split('\n'), line => line.EndsWith("] Notificaciones"));
             Assert.Equal(5, RootFrame.hambActionGrids.Count);
+            Assert.DoesNotContain(loggedOutFrame.FindByName<StackLayout>("hambActionStack").Children, RootFrame.hambActionGrids.Contains);
             Assert.DoesNotContain("Mis datos", Screen());
         }
 

@@ -44,6 +44,8 @@ namespace PrinoVia.Tests
             Assert.Equal("98", entry.Text);
             entry.Text = "987";
             Assert.Equal("987", entry.Text);
+            entry.Text = "9x87";
+            Assert.Equal("987", entry.Text);
         }
 
         [Fact]

@@ -15,6 +15,8 @@ namespace PrinoVia.Tests
             Shows("entry userEntry: \"12.345.678-k\"");
             phone.Type("userEntry", "12345678");
             Shows("entry userEntry: \"1.234.567-8\"");
+            phone.Type("userEntry", "21456789K");
+            Shows("entry userEntry: \"21.456.789-K\"");
             phone.Type("pwdEntry", "abcdefghijkl");
             Shows("entry pwdEntry: \"**********\"");
         }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xamarin.Forms;
 
 namespace PrinoVia.Core.CustomRenderers
@@ -24,7 +25,7 @@ namespace PrinoVia.Core.CustomRenderers
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
                 return;
-            if (!IsNumDigit(e.NewTextValue[e.NewTextValue.Length - 1]))
+            if (!e.NewTextValue.All(IsNumDigit))
             {
                 Text = e.OldTextValue;
                 return;

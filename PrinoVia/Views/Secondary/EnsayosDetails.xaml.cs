@@ -716,6 +716,7 @@ namespace PrinoVia.Views.Secondary
                     await App.rootFrame.DisplayAlert("Listo", "Se ha inscrito correctamente al ensayo.", "Aceptar");
                 
                     EnsayoInscrited?.Invoke(this, selectedPruebaId);
+                    EnsayoInscrited = null;
     
                     selectDayStack.Children.Clear();
                     selectHourGrid.Children.Clear();
@@ -735,6 +736,7 @@ namespace PrinoVia.Views.Secondary
 
         private void selectPruebaCancel_Clicked(object sender, EventArgs e)
         {
+            EnsayoInscrited = null;
             selectDayStack.Children.Clear();
             selectHourGrid.Children.Clear();
             selectedPruebaId = -1;
