@@ -21,7 +21,8 @@ namespace PrinoVia.Core
                 parametros.Add(new Tuple<string, string>("resumen", "1"));
 
                 var content = new StringContent(XmlResponseSer(parametros, "App_WS_AsistenciaTotalXRut", 1).ToString(), Encoding.UTF8, "text/xml");
-                var result = await new HttpClient().PostAsync(apiHost, content);
+                using var client = new HttpClient();
+                using var result = await client.PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
                 {
@@ -85,7 +86,8 @@ namespace PrinoVia.Core
                 parametros.Add(new Tuple<string, string>("rut", rut));
 
                 var content = new StringContent(XmlResponseSer(parametros, "App_WS_horarios", 1).ToString(), Encoding.UTF8, "text/xml");
-                var result = await new HttpClient().PostAsync(apiHost, content);
+                using var client = new HttpClient();
+                using var result = await client.PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
                 {
@@ -156,7 +158,8 @@ namespace PrinoVia.Core
                 parametros.Add(new Tuple<string, string>("rut", rut));
 
                 var content = new StringContent(XmlResponseSer(parametros, "App_ws_pagares_por_rut", 1).ToString(), Encoding.UTF8, "text/xml");
-                var result = await new HttpClient().PostAsync(apiHost, content);
+                using var client = new HttpClient();
+                using var result = await client.PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
                 {
@@ -222,7 +225,8 @@ namespace PrinoVia.Core
                 parametros.Add(new Tuple<string, string>("numPagare", pagareId.ToString()));
 
                 var content = new StringContent(XmlResponseSer(parametros, "App_ws_cuotas_por_pagar_pagare", 1).ToString(), Encoding.UTF8, "text/xml");
-                var result = await new HttpClient().PostAsync(apiHost, content);
+                using var client = new HttpClient();
+                using var result = await client.PostAsync(apiHost, content);
 
                 if (result.IsSuccessStatusCode)
                 {

@@ -26,7 +26,8 @@ namespace PrinoVia.Core
 
                 var cont = new StringContent(XmlResponseSer(Params, "App_ws_notas_promedio_avance", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                HttpResponseMessage respuesta = await new HttpClient().PostAsync(apiHost, cont);
+                using var client = new HttpClient();
+                using HttpResponseMessage respuesta = await client.PostAsync(apiHost, cont);
 
                 if (respuesta.IsSuccessStatusCode)
                 {
@@ -91,7 +92,8 @@ namespace PrinoVia.Core
 
                 var cont = new StringContent(XmlResponseSer(Params, "App_ws_notas_promedio_avance", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                HttpResponseMessage respuesta = await new HttpClient().PostAsync(apiHost, cont);
+                using var client = new HttpClient();
+                using HttpResponseMessage respuesta = await client.PostAsync(apiHost, cont);
 
                 if (respuesta.IsSuccessStatusCode)
                 {
@@ -148,7 +150,8 @@ namespace PrinoVia.Core
 
                 var cont = new StringContent(XmlResponseSer(Params, "App_ws_notas_promedio_avance", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                HttpResponseMessage respuesta = await new HttpClient().PostAsync(apiHost, cont);
+                using var client = new HttpClient();
+                using HttpResponseMessage respuesta = await client.PostAsync(apiHost, cont);
 
                 if (respuesta.IsSuccessStatusCode)
                 {
@@ -205,7 +208,8 @@ namespace PrinoVia.Core
 
                 var cont = new StringContent(XmlResponseSer(Params, "App_WS_AsistenciaTotalXRut", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                HttpResponseMessage respuesta = await new HttpClient().PostAsync(apiHost, cont);
+                using var client = new HttpClient();
+                using HttpResponseMessage respuesta = await client.PostAsync(apiHost, cont);
 
                 if (respuesta.IsSuccessStatusCode)
                 {

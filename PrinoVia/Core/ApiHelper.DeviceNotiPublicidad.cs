@@ -30,7 +30,8 @@ namespace PrinoVia.Core
 				var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
 				content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
+				using var client = new HttpClient();
+				using HttpResponseMessage response = await client.PostAsync(apiExtendedHost, content);
 				if (response.IsSuccessStatusCode)
 				{
 					try
@@ -93,7 +94,8 @@ namespace PrinoVia.Core
 				var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
 				content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
+				using var client = new HttpClient();
+				using HttpResponseMessage response = await client.PostAsync(apiExtendedHost, content);
 				if (response.IsSuccessStatusCode)
 				{
 					try
@@ -155,7 +157,8 @@ namespace PrinoVia.Core
                     var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
                     content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                    HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
+                    using var client = new HttpClient();
+                    using HttpResponseMessage response = await client.PostAsync(apiExtendedHost, content);
                     if (response.IsSuccessStatusCode)
                     {
                         try
@@ -214,7 +217,8 @@ namespace PrinoVia.Core
 				var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
 				content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-				HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
+				using var client = new HttpClient();
+				using HttpResponseMessage response = await client.PostAsync(apiExtendedHost, content);
 				if (response.IsSuccessStatusCode)
 				{
 					try
@@ -286,7 +290,8 @@ namespace PrinoVia.Core
                 var content = new StringContent(XmlResponseSerExtended(para, method).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                HttpResponseMessage response = await new HttpClient().PostAsync(apiExtendedHost, content);
+                using var client = new HttpClient();
+                using HttpResponseMessage response = await client.PostAsync(apiExtendedHost, content);
                 if (response.IsSuccessStatusCode)
                 {
                     try

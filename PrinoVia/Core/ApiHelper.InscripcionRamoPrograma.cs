@@ -24,8 +24,8 @@ namespace PrinoVia.Core
 
                 StringContent xmlContent = new StringContent(XmlResponseSer(reqparm, "App_ws_ActualizaInscripcionAlumnoSimWeb", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                var client = new HttpClient();
-                var response = await client.PostAsync(apiHost, xmlContent);
+                using var client = new HttpClient();
+                using var response = await client.PostAsync(apiHost, xmlContent);
                 if (response.IsSuccessStatusCode)
                 {
                     try
@@ -86,8 +86,8 @@ namespace PrinoVia.Core
 
                 StringContent xmlContent = new StringContent(XmlResponseSer(reqparm, "App_ws_cursos_por_alumno", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                var client = new HttpClient();
-                var response = await client.PostAsync(apiHost, xmlContent);
+                using var client = new HttpClient();
+                using var response = await client.PostAsync(apiHost, xmlContent);
                 if (response.IsSuccessStatusCode)
                 {
                     try
@@ -157,8 +157,8 @@ namespace PrinoVia.Core
 
                 StringContent xmlContent = new StringContent(XmlResponseSer(reqparm, "App_Ws_LeeProgramasAreaAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                var client = new HttpClient();
-                var response = await client.PostAsync(apiHost, xmlContent);
+                using var client = new HttpClient();
+                using var response = await client.PostAsync(apiHost, xmlContent);
                 if (response.IsSuccessStatusCode)
                 {
                     try
@@ -232,8 +232,8 @@ namespace PrinoVia.Core
 
                 StringContent xmlContent = new StringContent(XmlResponseSer(reqparm, "App_ws_LeeCursosxProgramaAreaAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                var client = new HttpClient();
-                var response = await client.PostAsync(apiHost, xmlContent);
+                using var client = new HttpClient();
+                using var response = await client.PostAsync(apiHost, xmlContent);
                 if (response.IsSuccessStatusCode)
                 {
                     try

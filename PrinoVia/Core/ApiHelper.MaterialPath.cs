@@ -30,11 +30,11 @@ namespace PrinoVia.Core
 
                 string funcion = "RutaAsincrono";
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpContent content = new StringContent(this.XmlResponseSerExtended(dataList, funcion).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", "http://tempuri.org/" + funcion);
 
-                HttpResponseMessage response = await client.PostAsync(apiSeguro, content);
+                using HttpResponseMessage response = await client.PostAsync(apiSeguro, content);
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -29,10 +29,10 @@ namespace PrinoVia.Core
                 };
                 var content = new StringContent(XmlResponseSer(lArgs, "App_Ws_LeeMaterialesAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
 
-                var _client = new HttpClient();
+                using var _client = new HttpClient();
 
                 //Check the response
-                var response = await _client.PostAsync(apiHost, content);
+                using var response = await _client.PostAsync(apiHost, content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -109,10 +109,10 @@ namespace PrinoVia.Core
                 var content = new StringContent(XmlResponseSerExtended(lArgs, apiCall).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", $"http://tempuri.org/{apiCall}");
 
-                var _client = new HttpClient();
+                using var _client = new HttpClient();
 
                 //Check the response
-                var response = await _client.PostAsync(apiExtendedHost, content);
+                using var response = await _client.PostAsync(apiExtendedHost, content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -175,10 +175,10 @@ namespace PrinoVia.Core
                 var content = new StringContent(XmlResponseSerExtended(lArgs, apiCall).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", $"http://tempuri.org/{apiCall}");
 
-                var _client = new HttpClient();
+                using var _client = new HttpClient();
 
                 //Check the response
-                var response = await _client.PostAsync(apiExtendedHost, content);
+                using var response = await _client.PostAsync(apiExtendedHost, content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -247,10 +247,10 @@ namespace PrinoVia.Core
                 var content = new StringContent(XmlResponseSerExtended(lArgs, apiCall).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", $"http://tempuri.org/{apiCall}");
 
-                var _client = new HttpClient();
+                using var _client = new HttpClient();
 
                 //Check the response
-                var response = await _client.PostAsync(apiExtendedHost, content);
+                using var response = await _client.PostAsync(apiExtendedHost, content);
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -71,7 +71,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSer(data.ToList(), "VALIDA_USUARIO_CLAVE", 2);
 
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             client.DefaultRequestHeaders.Add("SOAPAction", "http://tempuri.org/Consultar_DVP");
             var request = new HttpRequestMessage()
             {
@@ -82,7 +82,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
                 //we parse the results
                 var doc = XDocument.Parse(result);
@@ -129,7 +129,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSer(data.ToList(), "Buscar_Pupilos_Apoderado", 2);
 
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-            var client = new HttpClient();
+            using var client = new HttpClient();
             client.DefaultRequestHeaders.Add("SOAPAction", "http://tempuri.org/Consultar_DVP");
             var request = new HttpRequestMessage()
             {
@@ -140,7 +140,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -185,7 +185,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Obtener_Materia_Por_Alumno_Unidad");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(query),
@@ -195,7 +195,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
                 var doc = XDocument.Parse(result);
@@ -250,7 +250,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Buscar_Avance_Resumen");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
                 RequestUri = new Uri(apiExtendedHost),
@@ -260,7 +260,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -308,7 +308,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Obtener_Avance_Alumno");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(query),
@@ -318,7 +318,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -370,7 +370,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Consultar_DVP");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(query),
@@ -380,7 +380,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -416,7 +416,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Obtener_Asistencia_Por_Alumno");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(query),
@@ -426,7 +426,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -486,7 +486,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Obtener_Horario_Por_Alumno");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(query),
@@ -496,7 +496,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -552,7 +552,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSerExtended(data.ToList(), "wsaplicacionpagare");
 			
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
                 RequestUri = new Uri(apiSeguro),
@@ -562,7 +562,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -608,7 +608,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "wsaplicacionpagare");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
                 RequestUri = new Uri(apiSeguro),
@@ -618,7 +618,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -673,7 +673,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "wsaplicacion_sim_programado_v1");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiSeguro),
@@ -683,7 +683,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -715,7 +715,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "wsaplicacion_sim_programado_v1");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiSeguro),
@@ -725,7 +725,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -749,7 +749,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "wsaplicacion_sim_programado_v1");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiSeguro),
@@ -759,7 +759,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -783,7 +783,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "wsaplicacion_sim_programado_v1");
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiSeguro),
@@ -793,7 +793,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -818,7 +818,7 @@ namespace PrinoVia.Core
                                                  (mode == 1?"wsaplicacion_inscribir_sim":"wsaplicacion_des_inscribir_sim"));
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiSeguro),
@@ -828,7 +828,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -879,7 +879,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSer(data.ToList(), "Consultar_RAPiD", 1);
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -889,7 +889,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -947,7 +947,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSer(data.ToList(), "Consultar_Programa", 1);
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -957,7 +957,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1006,7 +1006,7 @@ namespace PrinoVia.Core
 			var	reqData = XmlResponseSer(data.ToList(), "Consultar_Curso", 1);
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -1016,7 +1016,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1061,7 +1061,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSer(data.ToList(), "Consultar_Materia", 1);
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -1071,7 +1071,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1174,7 +1174,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSer(data.ToList(), "CREA_USUARIO_WEB", 4);
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -1184,7 +1184,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1214,7 +1214,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSer(data.ToList(), "RECUPERA_APOD_ID", 3);
 
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -1224,7 +1224,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1259,7 +1259,7 @@ namespace PrinoVia.Core
 
 			var reqData = XmlResponseSer(data.ToList(), "MODIFICA_USUARIO_WEB", 0);
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiHost),
@@ -1269,7 +1269,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
                 Debug.WriteLine(result);
                 var doc = XDocument.Parse(result);
@@ -1302,7 +1302,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Consultar_Preguntas");
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiExtendedHost),
@@ -1312,7 +1312,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 
 				var doc = XDocument.Parse(result);
@@ -1357,7 +1357,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Consultar_Materiales");
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiExtendedHost),
@@ -1367,7 +1367,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 
 				var doc = XDocument.Parse(result);
@@ -1410,7 +1410,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSerExtended(data.ToList(), "Get_Noti_Group");
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var request = new HttpRequestMessage()
             {
                 RequestUri = new Uri(apiExtendedHost),
@@ -1420,7 +1420,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
 
                 var doc = XDocument.Parse(result);
@@ -1466,7 +1466,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSerExtended(data.ToList(), "Get_Notifications");
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var request = new HttpRequestMessage()
             {
                 RequestUri = new Uri(apiExtendedHost),
@@ -1476,7 +1476,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
 
                 var doc = XDocument.Parse(result);
@@ -1532,7 +1532,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSerExtended(data.ToList(), "Create_Device");
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var request = new HttpRequestMessage()
             {
                 RequestUri = new Uri(apiExtendedHost),
@@ -1542,7 +1542,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
                 
                 var doc = XDocument.Parse(result);
@@ -1583,7 +1583,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSerExtended(data.ToList(), "Send_Notification");
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var request = new HttpRequestMessage()
             {
                 RequestUri = new Uri(apiExtendedHost),
@@ -1593,7 +1593,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
                 var doc = XDocument.Parse(result);
                 var root = doc.Root;
@@ -1638,7 +1638,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Set_Noti_Readed");
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiExtendedHost),
@@ -1648,7 +1648,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1684,7 +1684,7 @@ namespace PrinoVia.Core
 			var reqData = XmlResponseSerExtended(data.ToList(), "Get_Publicidad");
 			var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiExtendedHost),
@@ -1694,7 +1694,7 @@ namespace PrinoVia.Core
 
 			try
 			{
-				var response = await client.SendAsync(request);
+				using var response = await client.SendAsync(request);
 				var result = response.Content.ReadAsStringAsync().Result;
 				//we parse the results
 				var doc = XDocument.Parse(result);
@@ -1775,7 +1775,7 @@ namespace PrinoVia.Core
             var reqData = XmlResponseSerExtended(data.ToList(), "Get_Material_Url");
             var content = new StringContent(reqData.ToString(), System.Text.Encoding.UTF8, "text/xml");
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
 			var request = new HttpRequestMessage()
 			{
 				RequestUri = new Uri(apiExtendedHost),
@@ -1785,7 +1785,7 @@ namespace PrinoVia.Core
 
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 var result = response.Content.ReadAsStringAsync().Result;
                 //we parse the results
                 var doc = XDocument.Parse(result);

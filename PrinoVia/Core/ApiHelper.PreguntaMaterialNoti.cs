@@ -23,12 +23,12 @@ namespace PrinoVia.Core
 
                 string method = "ListaEjerciciosAleatorio";
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 var content = new StringContent(XmlResponseSerExtended(extendedPost, method).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
+                using HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
 
                 if (res.IsSuccessStatusCode)
                 {
@@ -113,12 +113,12 @@ namespace PrinoVia.Core
                 
                 string method = "ListaMaterial";
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 var content = new StringContent(XmlResponseSerExtended(extendedPost, method).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
+                using HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
 
                 if (res.IsSuccessStatusCode)
                 {
@@ -199,12 +199,12 @@ namespace PrinoVia.Core
 
                 string method = "ListaGrupos";
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 var content = new StringContent(XmlResponseSerExtended(extendedPost, method).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
+                using HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
 
                 if (res.IsSuccessStatusCode)
                 {
@@ -284,12 +284,12 @@ namespace PrinoVia.Core
 
                 string method = "ListaNotificaciones";
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 var content = new StringContent(XmlResponseSerExtended(extendedPost, method).ToString(), Encoding.UTF8, "text/xml");
                 content.Headers.Add("SOAPAction", "http://tempuri.org/" + method);
 
-                HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
+                using HttpResponseMessage res = await client.PostAsync(apiExtendedHost, content);
 
                 if (res.IsSuccessStatusCode)
                 {

@@ -54,9 +54,9 @@ namespace PrinoVia.Core
                 argumentos.Add(new Tuple<string, string>("id_sede", "-1"));
 
                 var content = new StringContent(XmlResponseSer(argumentos, "App_ws_SalasSimProgramadasXSedeAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
-                HttpResponseMessage res = await httpClient.PostAsync(apiHost, content);
+                using HttpResponseMessage res = await httpClient.PostAsync(apiHost, content);
 
                 if (res.IsSuccessStatusCode) {
                     try {
@@ -112,9 +112,9 @@ namespace PrinoVia.Core
                 argumentos.Add(new Tuple<string, string>("id_sede", "-1"));
 
                 var content = new StringContent(XmlResponseSer(argumentos, "App_ws_SimulacrosProgramadosXSedeAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
-                HttpResponseMessage res = await httpClient.PostAsync(apiHost, content);
+                using HttpResponseMessage res = await httpClient.PostAsync(apiHost, content);
 
                 if (res.IsSuccessStatusCode) {
                     try {
@@ -163,9 +163,9 @@ namespace PrinoVia.Core
                 argumentos.Add(new Tuple<string, string>("rut", rut));
 
                 var content = new StringContent(XmlResponseSer(argumentos, "App_ws_SimulacrosInscritosAlumno", 1).ToString(), Encoding.UTF8, "text/xml");
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
-                HttpResponseMessage res = await httpClient.PostAsync(apiHost, content);
+                using HttpResponseMessage res = await httpClient.PostAsync(apiHost, content);
 
                 if (res.IsSuccessStatusCode) {
                     try {

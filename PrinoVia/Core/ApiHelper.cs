@@ -108,8 +108,8 @@ namespace PrinoVia.Core
                 vars.Add(new Tuple<string, string>("clave", pwd));
 
                 var xcontent = new StringContent(XmlResponseSer(vars, "App_WS_Web_Login", 2).ToString(), Encoding.UTF8, "text/xml");
-                var client = new HttpClient();
-                var response = await client.PostAsync(apiHost, xcontent);
+                using var client = new HttpClient();
+                using var response = await client.PostAsync(apiHost, xcontent);
                 if (response.IsSuccessStatusCode)
                 {
                     try
@@ -212,8 +212,8 @@ namespace PrinoVia.Core
                 vars.Add(new Tuple<string, string>("rut", rut));
 
                 var xcontent = new StringContent(XmlResponseSer(vars, "App_WS_AlumnosdeApoderado", 1).ToString(), Encoding.UTF8, "text/xml");
-                var client = new HttpClient();
-                var response = await client.PostAsync(apiHost, xcontent);
+                using var client = new HttpClient();
+                using var response = await client.PostAsync(apiHost, xcontent);
                 if (response.IsSuccessStatusCode)
                 {
                     try
