@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PrinoVia.Core;
@@ -71,10 +72,10 @@ namespace PrinoVia
 				return;
 			string workingValue = e.NewTextValue.Replace(".", "").Replace("-", "");
 
-			//Validar si el ultimo digito es un número
-			if (workingValue.Length == 0 || !IsRutDigit(workingValue[workingValue.Length - 1]) || workingValue.Length > entryLenghtLimit)
+			//Validar si cada digito es un número o k
+			if (workingValue.Length == 0 || !workingValue.All(IsRutDigit) || workingValue.Length > entryLenghtLimit)
 			{
-				//Si el último dígito no es un número, se elimina el ultimo caracter que se ingreso
+				//Si algún dígito no es un número, se vuelve al texto anterior
 				userEntry.Text = e.OldTextValue;
 				return;
 			}

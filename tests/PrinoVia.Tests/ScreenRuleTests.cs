@@ -1,5 +1,6 @@
 using System.Linq;
 using PrinoVia.Views.Primary;
+using Xamarin.Forms;
 using Xunit;
 
 namespace PrinoVia.Tests
@@ -17,6 +18,10 @@ namespace PrinoVia.Tests
             Shows("entry userEntry: \"1.234.567-8\"");
             phone.Type("userEntry", "21456789K");
             Shows("entry userEntry: \"21.456.789-K\"");
+            Entry rut = Application.Current.MainPage.FindByName<Entry>("userEntry");
+            rut.Focus();
+            rut.Text = "214a56789"; // pasted
+            Assert.Equal("21456789K", rut.Text);
             phone.Type("pwdEntry", "abcdefghijkl");
             Shows("entry pwdEntry: \"**********\"");
         }
